@@ -1,0 +1,11 @@
+using Cysavan.Net.Ui;
+
+namespace Cysavan.Net.Filters
+{
+	class TopBottomFilter
+	{
+		public TopBottomFilter()
+		{
+		}
+	}
+}
