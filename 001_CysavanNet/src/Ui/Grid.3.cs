@@ -16,6 +16,7 @@ using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using Cysavan.Net.Internal;
 using Cysavan.Net.Internal.Licensing;
+using LicenseManager = Cysavan.Net.Internal.Licensing.LicenseManager;
 
 using TypeConv = System.ComponentModel.TypeConverterAttribute;
 using TypeConverterAttribute = System.ComponentModel.TypeConverterAttribute;

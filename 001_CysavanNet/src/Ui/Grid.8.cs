@@ -344,7 +344,7 @@ namespace Cysavan.Net.Ui
         
 		public void FireScrollEvent(ScrollOrientation orientation, int sbCode, int oldPos, int newPos)
 		{
-			if (this.grid.ScrollEvent != null)
+			if (this.grid.scrollHandlers != null)
 			{
 				ScrollEventType scrollEventType = ScrollEventType.EndScroll;
 				switch (sbCode & 0xFFFF)
@@ -378,7 +378,7 @@ namespace Cysavan.Net.Ui
 						break;
 				}
 
-				this.grid.ScrollEvent(this.grid, new ScrollEventArgs(scrollEventType, oldPos, newPos, orientation));
+				this.grid.scrollHandlers(this.grid, new ScrollEventArgs(scrollEventType, oldPos, newPos, orientation));
 			}
 		}
 		

@@ -37,6 +37,7 @@ namespace Cysavan.Net.Ui
 				_columnPressed = new ProxyAppearance(new Appearance(), null);
 				_columnHover = new ProxyAppearance(new Appearance(), null);
 				_groupPanel = new ProxyAppearance(new Appearance(), null);
+				_rowSelector = new ProxyAppearance(new Appearance(), null);
 				_evenRow = new ProxyAppearance(new Appearance(), null);
 				_oddRow = new ProxyAppearance(new Appearance(), null);
 				_selection = Preferences.Grid.SelectionColor;

@@ -8,6 +8,7 @@ using System.Text;
 using System.Windows.Forms;
 using Cysavan.Net.Internal;
 using Cysavan.Net.Internal.Licensing;
+using LicenseManager = Cysavan.Net.Internal.Licensing.LicenseManager;
 
 namespace Cysavan.Net.Ui
 {

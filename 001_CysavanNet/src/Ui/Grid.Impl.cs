@@ -14,6 +14,7 @@ using Cysavan.Net.Data;
 using Cysavan.Net.Editors;
 using Cysavan.Net.Internal;
 using Cysavan.Net.Internal.Licensing;
+using LicenseManager = Cysavan.Net.Internal.Licensing.LicenseManager;
 using Cysavan.Net.Threading;
 using Cysavan.Net.Theming;
 using Cysavan.Net.Ui.Binding;

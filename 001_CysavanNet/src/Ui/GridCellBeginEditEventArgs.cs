@@ -199,7 +199,7 @@ namespace Cysavan.Net.Ui
                             var exEditor = _editor as UITypeEditorEx;
                             if ( exEditor != null )
                             {
-                                exEditor.EditCell( service, _cell, _reason );
+                                reason = exEditor.EditCell( service, _cell, _reason );
                             }
                             else
                             {
@@ -268,7 +268,7 @@ namespace Cysavan.Net.Ui
                                     _grid.impl.FireValidateCell( state );
                                 }
                             }
-                            reason = service.StopEditReason;
+                            reason = service.StopEditReason ?? reason;
                         }
                     } //end try
                     catch ( Exception ex )

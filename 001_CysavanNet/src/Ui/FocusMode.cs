@@ -1,0 +1,8 @@
+namespace Cysavan.Net.Ui
+{
+    public enum FocusMode
+    {
+        Row,
+        Cell
+    }
+}

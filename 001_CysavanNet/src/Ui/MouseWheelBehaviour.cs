@@ -1,0 +1,10 @@
+namespace Cysavan.Net.Ui
+{
+    public enum MouseWheelBehaviour
+    {
+        Scroll,
+        MoveFocus,
+        MoveFocusAndSelection,
+        None
+    }
+}

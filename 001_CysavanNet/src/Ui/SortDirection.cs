@@ -1,0 +1,9 @@
+namespace Cysavan.Net.Ui
+{
+    public enum SortDirection
+    {
+        Undefined,
+        Ascending,
+        Descending
+    }
+}
