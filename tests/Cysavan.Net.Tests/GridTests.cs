@@ -13,7 +13,8 @@ namespace Cysavan.Net.Tests
 	}
 
 	/// <summary>
-	/// A grid on a shown form with a Name and a Price column ("0.00") and two rows.
+	/// A grid on a shown form with a Name and a Price column ("0.00") and two rows, then extraRows
+	/// rows "Item0", "Item1", ... priced 0, 1, ...
 	/// </summary>
 	internal sealed class GridFixture : System.IDisposable
 	{
@@ -21,7 +22,7 @@ namespace Cysavan.Net.Tests
 		public readonly Grid Grid = new Grid();
 		public readonly Header Header = new Header();
 
-		public GridFixture()
+		public GridFixture(int extraRows = 0)
 		{
 			Form.ClientSize = new Size(400, 300);
 			Grid.Dock = DockStyle.Fill;
@@ -33,6 +34,8 @@ namespace Cysavan.Net.Tests
 			Grid.Headers.Add(Header);
 			Grid.Rows.Add(new Stock { Name = "Tea", Price = 1.5 });
 			Grid.Rows.Add(new Stock { Name = "Milk", Price = 0.25 });
+			for (int i = 0; i < extraRows; i++)
+				Grid.Rows.Add(new Stock { Name = "Item" + i, Price = i });
 			Form.Show();
 			UiThread.Pump(30);
 		}

@@ -36,12 +36,16 @@ namespace Cysavan.Net.Editors
         }
 
         /// <summary>
-        /// Paints a cell; by default the cell is painted as the grid paints it.
+        /// Paints a cell; by default the cell is painted as the grid paints it, unless an override
+        /// painted it already.
         /// </summary>
         public virtual void PaintCell(PaintCellEventArgs e)
         {
-            e.PaintAll();
-            e.Handled = true;
+            if (!e.Handled)
+            {
+                e.PaintAll();
+                e.Handled = true;
+            }
         }
     }
 }

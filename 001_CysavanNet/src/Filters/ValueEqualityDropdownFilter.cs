@@ -103,7 +103,7 @@ namespace Cysavan.Net.Filters {
                 if (column != null) {
                     Cell cell = row[column.Id];
                     if (cell != null) {
-                        return !object.Equals(cell.Value, value);
+                        return !object.Equals(cell.Text == null ? null : cell.Text.Trim(), value);
                     }
                 }
                 return false;

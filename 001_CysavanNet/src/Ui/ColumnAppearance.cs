@@ -136,7 +136,10 @@ namespace Cysavan.Net.Ui
             Header header = this.owner.Header;
             Grid grid = header != null ? header.Grid : null;
             if (grid != null)
-                grid.impl.FireAppearanceChanged();
+            {
+                grid.Invalidate(false);
+                grid.impl.FireColumnAppearanceChanged(this.owner);
+            }
         }
     }
 }

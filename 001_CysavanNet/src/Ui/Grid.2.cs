@@ -47,6 +47,10 @@ namespace Cysavan.Net.Ui
 				case Keys.Shift | Keys.Space | Keys.LButton | Keys.MButton:
 				case Keys.Escape:
 				case Keys.A:
+				case Keys.Control | Keys.Up:
+				case Keys.Control | Keys.Down:
+				case Keys.Control | Keys.Left:
+				case Keys.Control | Keys.Right:
 					return true;
 				default:
 					return base.IsInputKey(keyData);

@@ -24,37 +24,37 @@ namespace Cysavan.Net.Ui
             public void WriteXml(XmlWriter writer)
             {
                 if (!string.IsNullOrEmpty(_evenRowAppearance))
-                    writer.WriteAttributeString(BabelEncrypt.DecryptString("55C874FE697A4A48916695B037799F74", 58331), _evenRowAppearance);
+                    writer.WriteAttributeString(XmlConvert.EncodeLocalName(BabelEncrypt.DecryptString("55C874FE697A4A48916695B037799F74", 58331)), _evenRowAppearance);
 
                 if (!string.IsNullOrEmpty(_oddRowAppearance))
-                    writer.WriteAttributeString(BabelEncrypt.DecryptString("E3184E283F7640A7B2A7952E630AA655", 59170), _oddRowAppearance);
+                    writer.WriteAttributeString(XmlConvert.EncodeLocalName(BabelEncrypt.DecryptString("E3184E283F7640A7B2A7952E630AA655", 59170)), _oddRowAppearance);
 
                 if (!string.IsNullOrEmpty(_groupRowAppearance))
-                    writer.WriteAttributeString(BabelEncrypt.DecryptString("D6AFC123459848ADAD4B29D329C67C9E", 62186), _groupRowAppearance);
+                    writer.WriteAttributeString(XmlConvert.EncodeLocalName(BabelEncrypt.DecryptString("D6AFC123459848ADAD4B29D329C67C9E", 62186)), _groupRowAppearance);
 
                 if (!string.IsNullOrEmpty(_groupPanelAppearance))
-                    writer.WriteAttributeString(BabelEncrypt.DecryptString("94464EAA358E414A8E164E1AA75FBABA", 57673), _groupPanelAppearance);
+                    writer.WriteAttributeString(XmlConvert.EncodeLocalName(BabelEncrypt.DecryptString("94464EAA358E414A8E164E1AA75FBABA", 57673)), _groupPanelAppearance);
 
                 if (!string.IsNullOrEmpty(_columnPanelAppearance))
-                    writer.WriteAttributeString(BabelEncrypt.DecryptString("C1A30E14FDA943CA8C21528DF5E59D91", 58266), _columnPanelAppearance);
+                    writer.WriteAttributeString(XmlConvert.EncodeLocalName(BabelEncrypt.DecryptString("C1A30E14FDA943CA8C21528DF5E59D91", 58266)), _columnPanelAppearance);
 
                 if (!string.IsNullOrEmpty(_verticalLinesColor))
-                    writer.WriteAttributeString(BabelEncrypt.DecryptString("AD4FFB02CE194D3DABDB3FED588377C5", 62125), _verticalLinesColor);
+                    writer.WriteAttributeString(XmlConvert.EncodeLocalName(BabelEncrypt.DecryptString("AD4FFB02CE194D3DABDB3FED588377C5", 62125)), _verticalLinesColor);
 
                 if (!string.IsNullOrEmpty(_horizontalLinesColor))
-                    writer.WriteAttributeString(BabelEncrypt.DecryptString("4BF9CC76F08647A79CA6B185C29AC9F8", 57839), _horizontalLinesColor);
+                    writer.WriteAttributeString(XmlConvert.EncodeLocalName(BabelEncrypt.DecryptString("4BF9CC76F08647A79CA6B185C29AC9F8", 57839)), _horizontalLinesColor);
 
                 if (_verticalLines)
-                    writer.WriteAttributeString(BabelEncrypt.DecryptString("059C80571B3442008BBC77163D72BD7B", 57361), _verticalLines.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString(XmlConvert.EncodeLocalName(BabelEncrypt.DecryptString("059C80571B3442008BBC77163D72BD7B", 57361)), _verticalLines.ToString(CultureInfo.InvariantCulture));
 
                 if (_horizontalLines)
-                    writer.WriteAttributeString(BabelEncrypt.DecryptString("382FDAA0FF9F40E7B55B11A347899D08", 63457), _horizontalLines.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString(XmlConvert.EncodeLocalName(BabelEncrypt.DecryptString("382FDAA0FF9F40E7B55B11A347899D08", 63457)), _horizontalLines.ToString(CultureInfo.InvariantCulture));
 
                 if (_verticalFullSizeLines)
-                    writer.WriteAttributeString(BabelEncrypt.DecryptString("C7DAB2EB54C8421194C14982936F0F26", 58480), _verticalFullSizeLines.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString(XmlConvert.EncodeLocalName(BabelEncrypt.DecryptString("C7DAB2EB54C8421194C14982936F0F26", 58480)), _verticalFullSizeLines.ToString(CultureInfo.InvariantCulture));
 
                 if (!_horizontalFullSizeLines)
-                    writer.WriteAttributeString(BabelEncrypt.DecryptString("E9C5AFA1A67940328E5E8C0E6263FC0E", 61040), _horizontalFullSizeLines.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString(XmlConvert.EncodeLocalName(BabelEncrypt.DecryptString("E9C5AFA1A67940328E5E8C0E6263FC0E", 61040)), _horizontalFullSizeLines.ToString(CultureInfo.InvariantCulture));
             }
         }
 

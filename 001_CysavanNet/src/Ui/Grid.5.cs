@@ -601,6 +601,9 @@ namespace Cysavan.Net.Ui
                         // FilterEditing stays true only while EditValue runs, so code that depends
                         // on it can tell an interactive edit from a programmatic one.
                         column.impl.FilterEditing = true;
+                        // A filter that is its own editor (StringFilter) filters while it is typed in.
+                        if (column.impl.Filter == null)
+                            column.impl.Filter = filter as IFilter;
                         object val = filter.EditValue(wfes, column);
                         column.impl.FilterEditing = false;
                         // Returning the column itself means nothing changed. Any other value

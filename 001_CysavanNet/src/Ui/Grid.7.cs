@@ -276,8 +276,7 @@ namespace Cysavan.Net.Ui {
 				_toolTip.Hide += OnTooltipHide;
 				_tooltipTimer = new Timer();
 				_tooltipTimer.Tick += delegate {
-					if (_cell != null) _cell.Invalidate();
-					_tooltipTimer.Stop();
+					HideTooltip();
 				};
 			}
 
@@ -410,6 +409,11 @@ namespace Cysavan.Net.Ui {
 
 						_cell = cell;
 						_cell.Invalidate();
+						if (_tooltipTimer != null && duration > TimeSpan.Zero) {
+							_tooltipTimer.Stop();
+							_tooltipTimer.Interval = (int)Math.Min(duration.TotalMilliseconds, int.MaxValue);
+							_tooltipTimer.Start();
+						}
 					}
 				}
 				else if (_cell != null) {

@@ -115,7 +115,9 @@ namespace Cysavan.Net.Ui
                 }
                 finally
                 {
-                    _clickedItem = null;
+                    // Mono closes the menu after this returns, from the item's click: a column item
+                    // keeps the mark and clears it itself at the end of its OnClick.
+                    if (!(_clickedItem is ToolStripColumn)) _clickedItem = null;
                 }
             }
 
@@ -141,8 +143,19 @@ namespace Cysavan.Net.Ui
                 }
                 protected override void OnClick(EventArgs e)
                 {
+                    // Mono closes the menu from the click itself (and from PerformClick without
+                    // OnItemClicked), so the item stays marked until its click is done.
+                    HeaderContextMenuStrip menu = (HeaderContextMenuStrip)Owner;
+                    menu._clickedItem = this;
                     base.OnClick(e);
+                    menu._clickedItem = null;
                     _column.Visible = Checked;
+                }
+
+                protected override void OnMouseUp(MouseEventArgs e)
+                {
+                    // Mono's base hides the menu on every release; a column item only repaints.
+                    Invalidate();
                 }
             }
             

@@ -219,6 +219,7 @@ namespace Cysavan.Net.Ui
                                         if ( !r.Contains( _location ) )
                                         {
                                             editStyle = System.Drawing.Design.UITypeEditorEditStyle.None;
+                                            _editor = service.Editor = Grid.Impl.defaultStringEditor;
                                         }
                                     }
                                 }
@@ -231,7 +232,7 @@ namespace Cysavan.Net.Ui
                                 {
                                     object val = _cell.Value;
                                     _cell.Invalidate();
-                                    object newval = _editor.EditValue( service, val );
+                                    object newval = _editor.EditValue( service, service, val );
                                     if ( !_grid.IsDisposed )
                                     {
                                         _cell.Invalidate();
@@ -293,6 +294,7 @@ namespace Cysavan.Net.Ui
                         topLvlForm.Activated -= editContainerOnActivated;
                     }
                     _grid.impl.editorService = null;
+                    _grid.impl.editingCell = null;
                 }
 
                 _grid.Tooltips.HideTooltip( );

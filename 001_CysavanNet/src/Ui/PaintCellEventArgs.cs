@@ -69,6 +69,14 @@ namespace Cysavan.Net.Ui
             this.measureOnly = measureOnly;
             this.highlightColor = highlightColor is Color ? (Color)highlightColor : Color.Empty;
             this.bounds = cell.VirtualBounds;
+            // A row indented deeper than its header (under group rows) narrows its first cells
+            // rather than hiding their start, unless the grid is scrolled horizontally.
+            Rectangle rowBounds = cell.Row.Bounds;
+            if (this.bounds.X < rowBounds.X && grid.ScrollManager.HorizontalPosition == 0)
+            {
+                this.bounds.Width = Math.Max(0, this.bounds.Right - rowBounds.X);
+                this.bounds.X = rowBounds.X;
+            }
         }
 
         /// <summary>
@@ -221,10 +229,10 @@ namespace Cysavan.Net.Ui
                     PaintImage();
                 if ((this.parts & PaintPart.Text) != 0)
                     PaintText();
-                PaintCellMessage();
                 PaintLines();
                 if ((this.parts & PaintPart.Editor) != 0)
                     PaintEditor();
+                PaintCellMessage();
                 if ((this.parts & PaintPart.Focus) != 0)
                     PaintFocus();
             }

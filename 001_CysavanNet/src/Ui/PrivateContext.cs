@@ -297,7 +297,11 @@ namespace Cysavan.Net.Ui
                         break;
                     }
                 }
-            node.passesFilter = !filtered;
+            if (node.passesFilter == filtered)
+            {
+                node.passesFilter = !filtered;
+                _grid.impl.FireRowVisibilityChanged(row);
+            }
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace Cysavan.Net.Internal.EditInPlace
                                                     IWindowsFormsEditorService, IDisposable
     {
         private readonly Grid grid;
-        private readonly UITypeEditor editor;
+        private UITypeEditor editor;
         private readonly Rectangle bounds;
         private readonly bool alignRight;
         private readonly Cell cell;
@@ -63,6 +63,15 @@ namespace Cysavan.Net.Internal.EditInPlace
         public StopEditReason? StopEditReason
         {
             get { return this.stopEditReason; }
+        }
+
+        /// <summary>
+        /// Gets or sets the editor whose edit style places the control: over the cell (None) or in a popup.
+        /// </summary>
+        internal UITypeEditor Editor
+        {
+            get { return this.editor; }
+            set { this.editor = value; }
         }
 
         /// <summary>
