@@ -121,17 +121,18 @@ namespace Cysavan.Net.Tests
 					MenuItem(f.Grid, "Убрать всю сортировку").PerformClick();
 					Assert.Equal(SortDirection.Undefined, name.SortDirection);
 
-					Form configurator = null;
 					f.Grid.BeginInvoke(new MethodInvoker(delegate
 					{
 						foreach (Form form in Application.OpenForms)
 							if (form is ColumnConfiguratorForm)
-								configurator = form;
-						configurator.Close();
+							{
+								((CheckedListBox)form.Controls[0]).SetItemChecked(0, false);
+								form.AcceptButton.PerformClick();
+							}
 					}));
 					Mouse(f.Grid, "OnMouseDown", MouseButtons.Right, Caption(name));
 					MenuItem(f.Grid, "Настройки таблицы").PerformClick();
-					Assert.NotNull(configurator);
+					Assert.False(name.Visible);
 				}
 			});
 		}
@@ -227,6 +228,7 @@ namespace Cysavan.Net.Tests
 					Drag(f.Grid, edge, new Point(edge.X, edge.Y + 20));
 					Assert.Equal(height + 20, tea.Height);
 					Assert.Equal(tea, changed[changed.Count - 1]);
+					tea["Name"].Value = "A tea with a name far too long for its column";
 					Mouse(f.Grid, "OnMouseDoubleClick", MouseButtons.Left, new Point(5, tea.Bounds.Bottom - 2));
 					Row milk = f.Grid.Rows[1];
 					milk.Adjust();

@@ -17,6 +17,35 @@ using Appearance = Cysavan.Net.Ui.Appearance;
 
 namespace Cysavan.Net.Tests
 {
+	public class Quote : INotifyPropertyChanged
+	{
+		private double bid;
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		public string Name { get; set; }
+
+		[Field("B")]
+		public double Bid
+		{
+			get { return bid; }
+			set
+			{
+				bid = value;
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("B"));
+			}
+		}
+	}
+
+	public class Position
+	{
+		public string Account { get; set; }
+
+		[CompositeField]
+		public Quote Quote { get; set; }
+	}
+
 	/// <summary>
 	/// The grid's data jobs (issue 10), each driven through the Grid as a program would.
 	/// </summary>
@@ -100,6 +129,9 @@ namespace Cysavan.Net.Tests
 					Assert.True(grid.FocusedRow.Selected);
 					grid.Rows[0].Focused = true;
 					Assert.Equal(0, source.Position);
+					source.Position = 1;
+					source.RemoveAt(0);
+					Assert.Equal("Rice", grid.FocusedRow["Name"].Text);
 				}
 			});
 		}
@@ -325,6 +357,7 @@ namespace Cysavan.Net.Tests
 						{
 							g.Grid.SerializationState = (Grid.GridSerializationState)saved;
 							Assert.Equal(new[] { "Name 80", "Price 90" }, g.Grid.Headers[0].Columns.Select(c => c.Id + " " + c.Width));
+							Assert.Equal(ContentAlignment.MiddleRight, g.Grid.Headers[0]["Price"].Appearance.CellTextAlignment);
 							Assert.Equal("Title", g.Grid.Headers[1].Columns[0].Id);
 							Assert.Equal(new object[] { true, 33, true }, new object[] { g.Grid.RowSelector.Visible, g.Grid.RowSelector.Width, g.Grid.RowSelector.Resizable });
 							Assert.Equal(Color.Yellow.ToArgb(), g.Grid.Appearance.EvenRows.BackColor.ToArgb());
@@ -346,7 +379,7 @@ namespace Cysavan.Net.Tests
 					List<string> log = new List<string>();
 					grid.RowAppearanceChanged += (s, e) => log.Add("RowAppearance " + e.Row["Name"].Text);
 					grid.RowHeightChanged += (s, e) => log.Add("RowHeight " + e.Row["Name"].Text);
-					grid.RowVisibilityChanged += (s, e) => log.Add("RowVisibility " + e.Row["Name"].Text);
+					grid.RowVisibilityChanged += (s, e) => log.Add("RowVisibility " + e.Row["Name"].Text + " " + e.Row.Visible + " " + grid.Rows.Count);
 					grid.HeaderAdded += (s, e) => log.Add("HeaderAdded " + e.Header.Level);
 					grid.HeaderVisibilityChanged += (s, e) => log.Add("HeaderVisibility " + e.Header.Level);
 					grid.HeaderRemoving += (s, e) => log.Add("HeaderRemoving " + e.Header.Level);
@@ -394,7 +427,7 @@ namespace Cysavan.Net.Tests
 						Invoke(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0));
 						Invoke(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0));
 					}
-					Assert.Equal(new[] { "RowAppearance Tea", "RowHeight Tea", "RowVisibility Milk", "RowVisibility Milk",
+					Assert.Equal(new[] { "RowAppearance Tea", "RowHeight Tea", "RowVisibility Milk False 1", "RowVisibility Milk True 2",
 						"HeaderAdded 1", "HeaderVisibility 1", "HeaderRemoving 1", "HeaderRemoved Title",
 						"ColumnAdded Note", "ColumnAppearance Note", "ColumnRemoving Note", "ColumnRemoved Note",
 						"TeaPrice", "TeaPrice", "TeaPrice", "Appearance", "Enter TeaPrice", "Clicking TeaPrice", "Clicked TeaPrice",

@@ -188,7 +188,9 @@ namespace Cysavan.Net.Tests
 					Assert.Equal(grid.Rows[0], grid.FocusedRow);
 					grid.FocusSettings.Clear();
 					Assert.Null(grid.FocusedRow);
-					Assert.Equal(new[] { "->Milk", "Milk>Tea", "Tea>-" }, changes);
+					grid.Rows[1].Focused = true;
+					grid.Rows[1].Remove();
+					Assert.Equal(new[] { "->Milk", "Milk>Tea", "Tea>-", "->Milk", "Milk>-" }, changes);
 
 					int modeChanges = 0;
 					grid.FocusModeChanged += delegate { modeChanges++; };

@@ -1,16 +1,12 @@
-using System.Collections.Generic;
 using System.Drawing;
 
 namespace Cysavan.Net.Diagnostics
 {
     /// <summary>
-    /// Images of the log viewer, embedded from Diagnostics/Images as
-    /// "Cysavan.Net.Diagnostics.Images.&lt;name&gt;.png". Each image is loaded once and shared.
+    /// Images of the log viewer, embedded from Diagnostics/Images.
     /// </summary>
     internal static class Resources
     {
-        private static readonly Dictionary<string, Bitmap> cache = new Dictionary<string, Bitmap>();
-
         internal static Bitmap about { get { return Load("about"); } }
         internal static Bitmap document_down { get { return Load("document_down"); } }
         internal static Bitmap icon_debug { get { return Load("icon_debug"); } }
@@ -24,16 +20,7 @@ namespace Cysavan.Net.Diagnostics
 
         private static Bitmap Load(string name)
         {
-            lock (cache)
-            {
-                Bitmap bitmap;
-                if (!cache.TryGetValue(name, out bitmap))
-                {
-                    bitmap = Cysavan.Net.Ui.Resources.LoadEmbedded(typeof(Resources), "Cysavan.Net.Diagnostics.Images." + name + ".png");
-                    cache.Add(name, bitmap);
-                }
-                return bitmap;
-            }
+            return Cysavan.Net.Ui.Resources.Load("Diagnostics", name);
         }
     }
 }

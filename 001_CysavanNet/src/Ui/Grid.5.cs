@@ -371,11 +371,12 @@ namespace Cysavan.Net.Ui
 
                                 case HitTestInfo.Column:
                                 case HitTestInfo.GroupedColumn:
-                                    // A column press only records the start point. Sorting waits
-                                    // for mouse up, and then only if the release lands on the same
-                                    // column.
+                                    // A column press records the start point and repaints the
+                                    // caption pressed. Sorting waits for mouse up, and then only if
+                                    // the release lands on the same column.
                                     startPoint = e.Location;
                                     _state = State.ColumnButtonDown;
+                                    grid.Invalidate(grid.HitTests.ColumnVisibleBoundsTest(e.Location));
                                     break;
                                 case HitTestInfo.ExpansionButton:
                                     Row expandRow = grid.HitTests.RowTest(e.Location);

@@ -115,9 +115,7 @@ namespace Cysavan.Net.Ui
                 }
                 finally
                 {
-                    // Mono closes the menu after this returns, from the item's click: a column item
-                    // keeps the mark and clears it itself at the end of its OnClick.
-                    if (!(_clickedItem is ToolStripColumn)) _clickedItem = null;
+                    _clickedItem = null;
                 }
             }
 
@@ -143,13 +141,11 @@ namespace Cysavan.Net.Ui
                 }
                 protected override void OnClick(EventArgs e)
                 {
-                    // Mono closes the menu from the click itself (and from PerformClick without
-                    // OnItemClicked), so the item stays marked until its click is done.
-                    HeaderContextMenuStrip menu = (HeaderContextMenuStrip)Owner;
-                    menu._clickedItem = this;
                     base.OnClick(e);
-                    menu._clickedItem = null;
                     _column.Visible = Checked;
+                    // Mono closes the menu from the click itself, after OnItemClicked: it is opened
+                    // again where it stood, so that it keeps the keyboard and closes on Esc or outside.
+                    if (!Owner.Visible) ((ToolStripDropDown)Owner).Show(Owner.Location);
                 }
 
                 protected override void OnMouseUp(MouseEventArgs e)

@@ -232,7 +232,7 @@ namespace Cysavan.Net.Ui
                                 {
                                     object val = _cell.Value;
                                     _cell.Invalidate();
-                                    object newval = _editor.EditValue( service, service, val );
+                                    object newval = _editor.EditValue( service, val );
                                     if ( !_grid.IsDisposed )
                                     {
                                         _cell.Invalidate();

@@ -931,6 +931,9 @@ namespace Cysavan.Net.Ui
                             _nodes.Add(AddNode(item, _nodes.Count));
                         break;
                 }
+                // The currency manager may have moved Position before these rows were updated.
+                if (context != null && (e.ListChangedType == ListChangedType.ItemAdded || e.ListChangedType == ListChangedType.ItemDeleted))
+                    context.Grid.impl.UpdateCurrent();
             }
         }
 

@@ -22,6 +22,7 @@ namespace Cysavan.Net.Ui
         private readonly VisibleRows _rows;
         private readonly HashSet<Node> _selectedNodes = new HashSet<Node>();
         private readonly Dictionary<Header, IList<Column>> _groupedColumns = new Dictionary<Header, IList<Column>>();
+        private readonly List<Row> _visibilityChanges = new List<Row>();
         private ScrollableLayout _layout;
         private IFilter _filter;
         private Node _focusedNode;
@@ -300,7 +301,7 @@ namespace Cysavan.Net.Ui
             if (node.passesFilter == filtered)
             {
                 node.passesFilter = !filtered;
-                _grid.impl.FireRowVisibilityChanged(row);
+                _visibilityChanges.Add(row);
             }
         }
 
@@ -320,7 +321,8 @@ namespace Cysavan.Net.Ui
 
         /// <summary>
         /// The tree changed: the shown rows are rebuilt (at once, unless rows are being attached)
-        /// and laid out again.
+        /// and laid out again; then RowVisibilityChanged is raised for the rows the filters hid or
+        /// showed.
         /// </summary>
         internal void InvalidateRows()
         {
@@ -328,6 +330,12 @@ namespace Cysavan.Net.Ui
             EnsureRows();
             if (_layout != null)
                 _layout.Invalidate();
+            if (_attaching)
+                return;
+            Row[] changed = _visibilityChanges.ToArray();
+            _visibilityChanges.Clear();
+            foreach (Row row in changed)
+                _grid.impl.FireRowVisibilityChanged(row);
         }
 
         internal void EnsureRows()
@@ -357,7 +365,11 @@ namespace Cysavan.Net.Ui
             _selectedNodes.Remove(node);
             _grid.impl.InternalRemoveSelection(node);
             if (_focusedNode == node)
+            {
                 _focusedNode = null;
+                if (_layout != null)
+                    _grid.impl.FireFocusedRowChanged(node.Row, null);
+            }
             node.visibleIndex = -1;
         }
 

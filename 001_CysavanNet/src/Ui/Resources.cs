@@ -5,8 +5,7 @@ using System.IO;
 namespace Cysavan.Net.Ui
 {
     /// <summary>
-    /// Images of the grid, embedded from Ui/Images as "Cysavan.Net.Ui.Images.&lt;name&gt;.png".
-    /// Each image is loaded once and shared.
+    /// Images of the grid, embedded from Ui/Images; the loader of the library's images.
     /// </summary>
     internal static class Resources
     {
@@ -28,32 +27,31 @@ namespace Cysavan.Net.Ui
 
         private static Bitmap Load(string name)
         {
-            lock (cache)
-            {
-                Bitmap bitmap;
-                if (!cache.TryGetValue(name, out bitmap))
-                {
-                    bitmap = LoadEmbedded(typeof(Resources), "Cysavan.Net.Ui.Images." + name + ".png");
-                    cache.Add(name, bitmap);
-                }
-                return bitmap;
-            }
+            return Load("Ui", name);
         }
 
         /// <summary>
-        /// Reads an embedded image of the assembly of <paramref name="type"/> (null when it is
-        /// missing). The bitmap is copied so that it does not depend on the resource stream.
+        /// The image embedded from &lt;folder&gt;/Images as "Cysavan.Net.&lt;folder&gt;.Images.&lt;name&gt;.png",
+        /// loaded once and shared (null when it is missing). The bitmap is copied so that it does
+        /// not depend on the resource stream.
         /// </summary>
-        internal static Bitmap LoadEmbedded(System.Type type, string resourceName)
+        internal static Bitmap Load(string folder, string name)
         {
-            using (Stream stream = type.Assembly.GetManifestResourceStream(resourceName))
+            string resourceName = "Cysavan.Net." + folder + ".Images." + name + ".png";
+            lock (cache)
             {
-                if (stream == null)
-                    return null;
-                using (Bitmap bitmap = new Bitmap(stream))
+                Bitmap bitmap;
+                if (!cache.TryGetValue(resourceName, out bitmap))
                 {
-                    return new Bitmap(bitmap);
+                    using (Stream stream = typeof(Resources).Assembly.GetManifestResourceStream(resourceName))
+                    {
+                        if (stream != null)
+                            using (Bitmap loaded = new Bitmap(stream))
+                                bitmap = new Bitmap(loaded);
+                    }
+                    cache.Add(resourceName, bitmap);
                 }
+                return bitmap;
             }
         }
     }

@@ -329,8 +329,11 @@ namespace Cysavan.Net.Ui
                     if (string.IsNullOrEmpty(text))
                         continue;
                     Font font = column.Appearance.CellFont ?? grid.impl.Render.DefaultFont;
-                    SizeF size = graphics.MeasureString(text, font, Math.Max(1, column.Width));
-                    height = Math.Max(height, (int)Math.Ceiling(size.Height) + 4);
+                    using (StringFormat format = column.Appearance.CellTextSettings.CreateFormat(PaintHelper.AutoAlignment(column.Appearance.CellTextAlignment, cell.DataField)))
+                    {
+                        SizeF size = graphics.MeasureString(text, font, Math.Max(1, column.Width), format);
+                        height = Math.Max(height, (int)Math.Ceiling(size.Height) + 4);
+                    }
                 }
             }
             Height = height;

@@ -486,8 +486,18 @@ namespace Cysavan.Net.Ui
                 int width = content.Width + 2 * Pad + 1;
                 int height = content.Height + 2 * Pad + 1 + (HasTitle ? TitleHeight : 0) + (this.owner.resizable ? GripSize : 0) + (this.hasStem ? StemSize : 0);
                 Point p = s.control.PointToScreen(s.location);
+                Rectangle area = Screen.GetWorkingArea(p);
+                // With no room above the point the balloon opens below it, and the other way round.
+                if (top && p.Y - height < area.Top || bottom && p.Y + height > area.Bottom)
+                {
+                    top = !top;
+                    bottom = !bottom;
+                    this.stemAtBottom = top;
+                }
                 int x = left ? p.X - width : center ? p.X - width / 2 : p.X;
                 int y = top ? p.Y - height : bottom ? p.Y : p.Y - height / 2;
+                x = Math.Max(area.Left, Math.Min(x, area.Right - width));
+                y = Math.Max(area.Top, Math.Min(y, area.Bottom - height));
                 this.tipX = Math.Max(0, Math.Min(width - 1, p.X - x));
                 Bounds = new Rectangle(x, y, width, height);
                 if (this.custom != null)

@@ -75,14 +75,6 @@ namespace Cysavan.Net.Internal.EditInPlace
         }
 
         /// <summary>
-        /// Gets the control shown by DropDownControl while its loop runs, else null.
-        /// </summary>
-        internal Control EditControl
-        {
-            get { return this.control; }
-        }
-
-        /// <summary>
         /// Whether an editor run through this provider should keep what the user entered: yes when the editor
         /// ended on Enter, Tab, Shift+Tab, a click outside or a chosen value (or for another provider), no
         /// when it was cancelled.
