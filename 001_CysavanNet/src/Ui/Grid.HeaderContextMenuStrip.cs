@@ -144,8 +144,10 @@ namespace Cysavan.Net.Ui
                     base.OnClick(e);
                     _column.Visible = Checked;
                     // Mono closes the menu from the click itself, after OnItemClicked: it is opened
-                    // again where it stood, so that it keeps the keyboard and closes on Esc or outside.
+                    // again where it stood, with this item still selected, so that it keeps the keyboard
+                    // and closes on Esc or outside.
                     if (!Owner.Visible) ((ToolStripDropDown)Owner).Show(Owner.Location);
+                    Select();
                 }
 
                 protected override void OnMouseUp(MouseEventArgs e)

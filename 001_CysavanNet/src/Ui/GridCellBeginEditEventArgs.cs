@@ -232,7 +232,8 @@ namespace Cysavan.Net.Ui
                                 {
                                     object val = _cell.Value;
                                     _cell.Invalidate();
-                                    object newval = _editor.EditValue( service, val );
+                                    // the service is the context too: system editors such as DateTimeEditor edit nothing without one
+                                    object newval = _editor.EditValue( service, service, val );
                                     if ( !_grid.IsDisposed )
                                     {
                                         _cell.Invalidate();
