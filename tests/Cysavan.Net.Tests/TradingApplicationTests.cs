@@ -75,14 +75,17 @@ namespace Cysavan.Net.Tests
 		{
 			UiThread.Run(delegate
 			{
-				using (MainForm form = Open())
+				using (MainForm form = new MainForm())
 				{
 					CurrencyViewer viewer = Find<CurrencyViewer>(form);
 					Grid grid = Find<Grid>(viewer);
+					// The rate timer ticks only while messages are pumped: the form is shown after the first fill is read.
 					Assert.Equal(16, grid.Rows.Count);
 					for (int i = 0; i < 16; i++)
 						Assert.Equal(1.0, (double) grid.Rows[i][i].Value, 9);
 					Assert.Equal(1 / 0.7780890133831311, (double) grid.Rows[(int) CurrencyType.EUR]["USD"].Value, 9);
+					form.Show();
+					UiThread.Pump(50);
 
 					Dictionary<Cell, double> before = new Dictionary<Cell, double>();
 					List<Cell> changed = Tick(viewer, grid, before);
