@@ -179,6 +179,9 @@ namespace Cysavan.Net.Tests
 				Assert.Equal(4, cell.Value);
 				Color painted = Pixel(grid, yellow);
 				Assert.True(painted.R > 200 && painted.G > 200 && painted.B < 100, painted.ToString());
+				// Right of the fifth bullet there is none to pick.
+				Click(grid, At(cell, 10 + 5 * 16 + 5));
+				Assert.Equal(4, cell.Value);
 			});
 		}
 

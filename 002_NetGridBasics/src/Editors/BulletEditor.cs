@@ -95,6 +95,8 @@ namespace NetGridBasics.Editors {
                 rect.X += Math.Max(0, offset);
 
                 int width = Resources.bullet_ball_glass_grey.Width;
+                // Only the five bullets take a click, not the cell to their right.
+                rect.Width = 5 * width;
                 if (rect.Contains(point) && width > 0) {                   
                     // Maps the click to a 1-based bullet. For example, with an offset of 10 and 16
                     // px bullets, a click 30 px into the cell gives (30 - 10) / 16 + 1 = 2.
