@@ -184,6 +184,8 @@ namespace Cysavan.Net.Tests
 					Assert.Equal(new[] { "1Title", "1Qty", "2Title", "2Title" }, edited);
 					Assert.Equal(2, table.Rows.Count);
 					Assert.Equal(3, grid.Rows.Count);
+					grid.DataSource = null;
+					Assert.Equal(0, grid.Rows.Count);
 				}
 			});
 		}

@@ -299,6 +299,27 @@ namespace Cysavan.Net.Tests
 		}
 
 		[Fact]
+		public void TheGroupPanelTextWrapsWhenItsTextSettingsSaySo()
+		{
+			UiThread.Run(delegate
+			{
+				using (GridFixture f = new GridFixture())
+				{
+					f.Header.GroupingEnabled = true;
+					f.Header.GroupPanelHeight = 60;
+					f.Grid.PaintGroupPanel += delegate(object s, PaintGroupPanelEventArgs e)
+					{
+						e.Text = string.Join(" ", Enumerable.Repeat("Drop", 40));
+						e.TextAlignment = ContentAlignment.TopLeft;
+						e.TextSettings.Wrapping = true;
+					};
+					using (Bitmap bitmap = Draw(f.Grid))
+						Assert.Contains(Enumerable.Range(0, 300), x => bitmap.GetPixel(x, 30).GetBrightness() < 0.3);
+				}
+			});
+		}
+
+		[Fact]
 		public void ACellMessageShowsItsIconAndOnHoverTheBalloonWithTheCellFrame()
 		{
 			UiThread.Run(delegate

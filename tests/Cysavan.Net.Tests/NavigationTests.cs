@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
+using System.Windows.Forms.Design;
 using Cysavan.Net.Filters;
 using Cysavan.Net.Ui;
 using Xunit;
@@ -77,6 +80,17 @@ namespace Cysavan.Net.Tests
 			}));
 		}
 
+		/// <summary>
+		/// Serves itself as the editor service of a drop-down that closes at once.
+		/// </summary>
+		private sealed class DropDownHost : IServiceProvider, IWindowsFormsEditorService
+		{
+			public object GetService(Type serviceType) { return this; }
+			public void CloseDropDown() { }
+			public void DropDownControl(Control control) { }
+			public DialogResult ShowDialog(Form dialog) { return DialogResult.None; }
+		}
+
 		private static T Find<T>(Control parent, string name) where T : Control
 		{
 			return (T)parent.Controls.Find(name, true)[0];
@@ -111,6 +125,10 @@ namespace Cysavan.Net.Tests
 					Assert.True(grid.ScrollManager.VerticalPosition > 0);
 					Key(grid, Keys.End);
 					Assert.Equal(41, grid.FocusedRow.VisibleIndex);
+					grid.ScrollManager.VerticalPosition = 0;
+					Key(grid, Keys.PageDown);
+					Assert.Equal(41, grid.FocusedRow.VisibleIndex);
+					Assert.True(grid.ScrollManager.VerticalPosition > 0);
 					Key(grid, Keys.Home);
 					Assert.Equal(0, grid.ScrollManager.VerticalPosition);
 
@@ -285,6 +303,11 @@ namespace Cysavan.Net.Tests
 
 					Mouse(grid, "Down", new Point(2, icon.Y));
 					Assert.Equal(4, grid.Rows.Count);
+
+					// Opened a second time with no column, as a plain drop-down editor.
+					StringFilter alone = new StringFilter();
+					alone.EditValue(null, new DropDownHost(), null);
+					alone.EditValue(null, new DropDownHost(), null);
 				}
 			});
 		}
@@ -307,6 +330,18 @@ namespace Cysavan.Net.Tests
 					Mouse(grid, "Down", FilterIcon(f, "Price"));
 					Assert.Equal(1, grid.Rows.Count);
 					Assert.Equal("Tea", grid.Rows[0]["Name"].Text);
+
+					// In German "1.000" is a thousand: the group separator is dropped.
+					InDropDown(grid, delegate(Control editor)
+					{
+						Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+						Find<RadioButton>(editor, "rbLess").Checked = true;
+						Find<TextBox>(editor, "tbValue").Text = "1.000";
+						Find<Button>(editor, "btnCheck").PerformClick();
+						Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+					});
+					Mouse(grid, "Down", FilterIcon(f, "Price"));
+					Assert.Equal(2, grid.Rows.Count);
 				}
 			});
 		}

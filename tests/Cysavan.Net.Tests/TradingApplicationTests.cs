@@ -177,6 +177,8 @@ namespace Cysavan.Net.Tests
 					grid.Headers.Add(header);
 					Feeder feeder = new Feeder(new Instrument("AXA"), new Market("Euronext"), 20, 100, 1000, 19.5, 20, 21, 19);
 					Row row = grid.Rows.Add(feeder);
+					// Volume's [DoubleFormat(ShortForm = true, ...)] keeps to its own format.
+					Assert.False(Cysavan.Net.Formats.DoubleFormat.DefaultFormat.ShortForm);
 					List<string> updated = new List<string>();
 					grid.RowUpdated += (sender, e) => updated.Add(e.DataField.Id);
 

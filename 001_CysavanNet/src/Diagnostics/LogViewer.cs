@@ -576,9 +576,9 @@ namespace Cysavan.Net.Diagnostics
 
 		private void OnFilterChanged(object sender, EventArgs e)
 		{
-			this.filterPattern = this.tbFilter.Text;
-			this.filterPattern = this.filterPattern.Replace("*", ".*");
-			this.filterPattern = this.filterPattern.Replace("?", ".?");
+			this.filterPattern = Regex.Escape(this.tbFilter.Text);
+			this.filterPattern = this.filterPattern.Replace(@"\*", ".*");
+			this.filterPattern = this.filterPattern.Replace(@"\?", ".");
 			this.grid.FilterRefresh();
 		}
 

@@ -324,7 +324,7 @@ namespace Cysavan.Net.Filters
 				}
 
 				string strValue = this.tbValue.Text.Trim();
-				strValue = strValue.Replace(Thread.CurrentThread.CurrentCulture.NumberFormat.NumberGroupSeparator, CultureInfo.InvariantCulture.NumberFormat.NumberGroupSeparator);
+				strValue = strValue.Replace(Thread.CurrentThread.CurrentCulture.NumberFormat.NumberGroupSeparator, string.Empty);
 				strValue = strValue.Replace(Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator, CultureInfo.InvariantCulture.NumberFormat.NumberDecimalSeparator);
 
 				decimal? value = null;

@@ -70,7 +70,7 @@ namespace Cysavan.Net.Filters
 					control.Width = this.column != null ? this.column.Width : control.Width;
 					if (size != null)
 					{
-						control.Size = new Size(this.column.Width, size.Value.Height);
+						control.Size = new Size(control.Width, size.Value.Height);
 					}
 
 					service.DropDownControl(control);

@@ -5,7 +5,7 @@ namespace Cysavan.Net.Formats {
     public sealed class DoubleFormatAttribute : FormatBaseAttribute {
         private readonly DoubleFormat format;
         public DoubleFormatAttribute() {
-            format = DoubleFormat.DefaultFormat;
+            format = new DoubleFormat(DoubleFormat.DefaultFormat);
         }
         public DoubleFormatAttribute(int precision) {
             format = new DoubleFormat(precision);

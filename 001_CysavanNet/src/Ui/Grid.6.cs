@@ -677,7 +677,7 @@ namespace Cysavan.Net.Ui
                         {
                             grid.Rows.PrivateContext.FocusedRow = bi;
                         }
-                        else if (pos >= bi)
+                        else if (pos == bi)
                         {
                             // Layout is used here without a null check, unlike in PageUp.
                             int page = grid.Rows.PrivateContext.Layout.ComputeLastPageIndex(bi + 1);

@@ -697,6 +697,7 @@ namespace Cysavan.Net.Ui
                                     args.Graphics.Clip = o;        
                                     grid.OnPaintColumnCaption(captionArgs);
                                     args.Graphics.Clip = oldClip;
+                                    oldClip.Dispose();
                                 }
 							}
 							else

@@ -261,6 +261,11 @@ namespace Cysavan.Net.Ui
 						OnCurrentChanged(_currencyManager, EventArgs.Empty);
 					}
 				}
+				else
+				{
+					// No source: the add-row indicator and any pending add go with the old one.
+					UpdateBindingListAddHandler(null, dataMember);
+				}
 			}
 
 			/// <summary>

@@ -120,7 +120,7 @@ namespace Cysavan.Net.Ui
             {
                 DragDropEffects allowedEffect = effect;
 
-                if ((effect & DragDropEffects.Move | DragDropEffects.Copy) != DragDropEffects.None)
+                if ((effect & (DragDropEffects.Move | DragDropEffects.Copy)) != DragDropEffects.None)
                 {
 
                     if (content != null && target != null)

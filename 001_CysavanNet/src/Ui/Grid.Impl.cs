@@ -260,6 +260,9 @@ namespace Cysavan.Net.Ui
 
             #endregion
 
+            // Held for the life of the process: the registered window class calls it from native code.
+            private static NativeUnsafeMethods.WindowProcedure customWndProc;
+
             static Impl()
             {
                 IntPtr instance = Marshal.GetHINSTANCE(typeof(Grid).Module);
@@ -268,7 +271,7 @@ namespace Cysavan.Net.Ui
                 if (!NativeUnsafeMethods.GetClassInfoEx(instance, "GridWindowClass", ref windowClass))
                 {
                     windowClass.style = 11;
-                    windowClass.lpfnWndProc = new NativeUnsafeMethods.WindowProcedure(CustomWndProc);
+                    windowClass.lpfnWndProc = customWndProc = new NativeUnsafeMethods.WindowProcedure(CustomWndProc);
                     windowClass.cbClsExtra = 0;
                     windowClass.cbWndExtra = 0;
                     windowClass.hInstance = instance;

@@ -350,9 +350,10 @@ namespace Cysavan.Net.Ui
 
                     bounds.X += textSettings.Padding.Left;
                     bounds.Y += textSettings.Padding.Top;
+                    bounds.Width -= textSettings.Padding.Horizontal;
                     bounds.Height -= textSettings.Padding.Vertical;
 
-                    format.FormatFlags = StringFormatFlags.NoWrap | StringFormatFlags.NoClip;
+                    format.FormatFlags |= StringFormatFlags.NoClip;
                     render.DrawText(this.text, font ?? SystemFonts.MenuFont, brush, bounds, format, graphics);
                 }
             }
