@@ -120,31 +120,31 @@ namespace NetGridBasics {
                             // Colour names are matched case-sensitively. An unknown name stays 0,
                             // which BulletFormat shows as empty text and BulletEditor shows with
                             // no enlarged bullet.
-                            int CoilorIndex = 0;
+                            int colorIndex = 0;
 
                             switch (color) {
                                 case "grey":
-                                    CoilorIndex = 1;
+                                    colorIndex = 1;
                                     break;
 
                                 case "green":
-                                    CoilorIndex = 2;
+                                    colorIndex = 2;
                                     break;
 
                                 case "blue":
-                                    CoilorIndex = 3;
+                                    colorIndex = 3;
                                     break;
 
                                 case "yellow":
-                                    CoilorIndex = 4;
+                                    colorIndex = 4;
                                     break;
 
                                 case "red":
-                                    CoilorIndex = 5;
+                                    colorIndex = 5;
                                     break;
                             }
                                                       
-                            products.Add(new Product(id, name, price, quantity, date, isAvailable, CoilorIndex, rating));
+                            products.Add(new Product(id, name, price, quantity, date, isAvailable, colorIndex, rating));
                         }
                     }
                 }

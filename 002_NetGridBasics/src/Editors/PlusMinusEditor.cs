@@ -72,17 +72,17 @@ namespace NetGridBasics.Editors {
                 // Converts the cursor to grid client coordinates, the same space as VirtualBounds.
                 Point point = cell.Row.Grid.PointToClient(Cursor.Position);
 
-                Rectangle rightRect = cell.VirtualBounds;                
-                rightRect.X = cell.VirtualBounds.Right - Resources.error.Width;
-                rightRect.Width = Resources.plus.Width;
+                Rectangle buttonRect = cell.VirtualBounds;                
+                buttonRect.X = cell.VirtualBounds.Right - Resources.error.Width;
+                buttonRect.Width = Resources.plus.Width;
                 // The plus area is tested first, so it wins where both areas overlap in a narrow
                 // cell.
-                if (rightRect.Contains(point)) {
+                if (buttonRect.Contains(point)) {
                     change = 1;
                 } else {
-                    rightRect.X = cell.VirtualBounds.Left;
-                    rightRect.Width = Resources.error.Width;
-                    if (rightRect.Contains(point)) {
+                    buttonRect.X = cell.VirtualBounds.Left;
+                    buttonRect.Width = Resources.error.Width;
+                    if (buttonRect.Contains(point)) {
                         change = -1;
                     }
                 }
