@@ -168,9 +168,9 @@ namespace Cysavan.Net.Ui
                                                                              _cell.VirtualBounds, false,
                                                                              _cell, _grid.EditInPlace.NavigationEnabled ) )
                         {
-                            for ( var temp = _grid.Parent; temp != null; temp = temp.Parent )
+                            for ( var parent = _grid.Parent; parent != null; parent = parent.Parent )
                             {
-                                topLvlForm = temp as Form;
+                                topLvlForm = parent as Form;
                                 if ( topLvlForm != null )
                                 {
                                     break;
