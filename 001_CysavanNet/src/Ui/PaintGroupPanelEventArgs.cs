@@ -313,9 +313,9 @@ namespace Cysavan.Net.Ui
                         rectangle = Helper.GetGroupedColumnBounds(grid, header.GroupedColumns[i], parentRow);
                         if ((rectangle.Width > 0) && (rectangle.Height > 0))
                         {
-                            Point point = new Point(rectangle.Right, (rectangle.Top + (rectangle.Height / 2)) - 3);
-                            Point point2 = new Point((rectangle.Right + 9) - 1, ((rectangle.Top + (rectangle.Height / 2)) + 4));
-                            this.graphics.DrawLines(pen, new Point[] { point, new Point(point.X + 4, point.Y), new Point(point.X + 4, point2.Y), point2 });
+                            Point start = new Point(rectangle.Right, (rectangle.Top + (rectangle.Height / 2)) - 3);
+                            Point end = new Point((rectangle.Right + 9) - 1, ((rectangle.Top + (rectangle.Height / 2)) + 4));
+                            this.graphics.DrawLines(pen, new Point[] { start, new Point(start.X + 4, start.Y), new Point(start.X + 4, end.Y), end });
                         }
                     }
                 }
