@@ -144,23 +144,23 @@ namespace Cysavan.Net.Ui
                 return;
             }
             
-            Row prevVisible = this.row.NextVisible;
-            Row nextVisible = this.row.PrevVisible;
+            Row nextVisible = this.row.NextVisible;
+            Row prevVisible = this.row.PrevVisible;
             using (Pen pen = new Pen(this.grid.Hierarchy.HierarchicalLinesColor))
             {
                 pen.DashStyle = DashStyle.Dot;
-                int topY = nextVisible == null ? this.visibleHierarchicalBounds.Top + (this.row.VisibleIndex == 0 ? this.row.Bounds.Height / 2 : 0) : nextVisible.Bounds.Bottom;
+                int topY = prevVisible == null ? this.visibleHierarchicalBounds.Top + (this.row.VisibleIndex == 0 ? this.row.Bounds.Height / 2 : 0) : prevVisible.Bounds.Bottom;
                 topY = Math.Max(topY, this.visibleHierarchicalBounds.Top);
                 topY += topY % 2;
-                int bottomY = prevVisible == null ? this.expandIconBounds.Top + this.expandIconBounds.Height / 2 : (prevVisible.Bounds.IsEmpty ? this.visibleHierarchicalBounds.Bottom : prevVisible.Bounds.Top);
+                int bottomY = nextVisible == null ? this.expandIconBounds.Top + this.expandIconBounds.Height / 2 : (nextVisible.Bounds.IsEmpty ? this.visibleHierarchicalBounds.Bottom : nextVisible.Bounds.Top);
                 int x = this.expandIconBounds.X + this.expandIconBounds.Width / 2;
                 this.graphics.DrawLine(pen, new Point(x, topY), new Point(x, bottomY));
                 if (this.expandIconBounds.Width > 0 && this.expandIconBounds.Height > 0)
                 {
                     int y = this.expandIconBounds.Y + this.expandIconBounds.Height / 2;
                     y += y % 2;
-                    int width = this.expandIconBounds.X + this.expandIconBounds.Width / 2;
-                    this.graphics.DrawLine(pen, new Point(width, y), new Point(this.expandIconBounds.Right, y));
+                    int branchX = this.expandIconBounds.X + this.expandIconBounds.Width / 2;
+                    this.graphics.DrawLine(pen, new Point(branchX, y), new Point(this.expandIconBounds.Right, y));
                 }
             }
         }
