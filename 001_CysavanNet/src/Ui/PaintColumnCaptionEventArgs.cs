@@ -422,7 +422,7 @@ namespace Cysavan.Net.Ui
             {
                 using (StringFormat format = new StringFormat())
                 {
-                    format.LineAlignment = PaintHelper.ContentToStringLineAlignment((ContentAlignment?)textAlignment);
+                    format.LineAlignment = PaintHelper.ContentToStringLineAlignment(textAlignment);
                     format.FormatFlags =
                           (textSettings.RightToLeft ? StringFormatFlags.DirectionRightToLeft : 0)
                         | (textSettings.VerticalOrientation ? StringFormatFlags.DirectionVertical : 0)
@@ -451,7 +451,7 @@ namespace Cysavan.Net.Ui
                     format.Alignment = StringAlignment.Near;
 
                     Rectangle drawBounds = bounds;
-                    switch (PaintHelper.ContentToStringAlignment((ContentAlignment?) textAlignment))
+                    switch (PaintHelper.ContentToStringAlignment(textAlignment))
                     {
                         case StringAlignment.Center:
                             int xx = (bounds.Width - cxText) / 2;

@@ -337,8 +337,8 @@ namespace Cysavan.Net.Ui
             {
                 using (StringFormat format = new StringFormat())
                 {
-                    format.Alignment = PaintHelper.ContentToStringAlignment((ContentAlignment?) textAlignment);
-                    format.LineAlignment = PaintHelper.ContentToStringLineAlignment((ContentAlignment?)textAlignment);
+                    format.Alignment = PaintHelper.ContentToStringAlignment(textAlignment);
+                    format.LineAlignment = PaintHelper.ContentToStringLineAlignment(textAlignment);
                     format.FormatFlags =
                           (textSettings.RightToLeft ? StringFormatFlags.DirectionRightToLeft : 0)
                         | (textSettings.VerticalOrientation ? StringFormatFlags.DirectionVertical : 0)
