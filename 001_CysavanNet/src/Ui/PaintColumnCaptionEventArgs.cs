@@ -454,9 +454,9 @@ namespace Cysavan.Net.Ui
                     switch (PaintHelper.ContentToStringAlignment(textAlignment))
                     {
                         case StringAlignment.Center:
-                            int xx = (bounds.Width - cxText) / 2;
-                            xx = Math.Min(xx, cxAvail - cxText);
-                            drawBounds.X += xx;
+                            int centerOffset = (bounds.Width - cxText) / 2;
+                            centerOffset = Math.Min(centerOffset, cxAvail - cxText);
+                            drawBounds.X += centerOffset;
                             drawBounds.X = Math.Max(drawBounds.X, bounds.X);
                             break;
                         case StringAlignment.Far:
