@@ -138,14 +138,14 @@ namespace Cysavan.Net.Ui
                         nextCell = _cell.PrevEditableCell;
                         break;
                     case StopEditReason.LButtonOutsideClick:
-                        Cell hitTest = _cell.Row.Grid.HitTests.CellTest(
+                        Cell hitCell = _cell.Row.Grid.HitTests.CellTest(
                             _cell.Row.Grid.PointToClient( System.Windows.Forms.Cursor.Position ) );
-                        if ( hitTest != null &&
-                             hitTest.Editable &&
+                        if ( hitCell != null &&
+                             hitCell.Editable &&
                              _cell.Row.node.IsAddDataRowIndirectly ==
-                             hitTest.Row.node.IsAddDataRowIndirectly )
+                             hitCell.Row.node.IsAddDataRowIndirectly )
                         {
-                            nextCell = hitTest;
+                            nextCell = hitCell;
                         }
                         break;
                 } //end switch
