@@ -307,7 +307,7 @@ namespace Cysavan.Net.Ui
             {
                 get
                 {
-                    return new Size(20, 14);
+                    return new Size(defaultGroupRowHeight, 14);
                 }
             }
         }
