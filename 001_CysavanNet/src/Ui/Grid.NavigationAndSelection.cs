@@ -111,11 +111,11 @@ namespace Cysavan.Net.Ui
                     {
                         Header header = resizingColumn.Header;
                         int x = pt.X;
-                        int hi = PaintHelper.HierarchicalIndent(grid, header.Level);
+                        int indent = PaintHelper.HierarchicalIndent(grid, header.Level);
                         // Keep the cursor position between the hierarchical indent and the right
                         // edge, so dragging outside the client area does not push widths past
                         // those bounds.
-                        x = Math.Max(x, hi);
+                        x = Math.Max(x, indent);
                         x = Math.Min(x, grid.ClientRectangle.Right);
 
                         int fw = 0;
@@ -174,8 +174,8 @@ namespace Cysavan.Net.Ui
                             // evenly over the columns to its right. Each is reset from its width
                             // at drag start, so repeated mouse moves do not add up.
                             int rem = _resizingColumnInitialWidth - newWidth;
-                            double w = 1.0/(header.VisibleColumns.Count - (resizingColumn.VisibleIndex + 1));
-                            int dy = 0;
+                            double fraction = 1.0/(header.VisibleColumns.Count - (resizingColumn.VisibleIndex + 1));
+                            int sharesTotal = 0;
                             for (int i = resizingColumn.VisibleIndex + 1; i < header.VisibleColumns.Count; i++)
                             {
                                 Column col = header.VisibleColumns[i];
@@ -187,13 +187,13 @@ namespace Cysavan.Net.Ui
                                     // gives 3, 3 and then 4.
                                     if (col.VisibleIndex + 1 == header.VisibleColumns.Count)
                                     {
-                                        col.Width = iw + rem - dy;
+                                        col.Width = iw + rem - sharesTotal;
                                     }
                                     else
                                     {
-                                        int dx = (int) (w*rem);
-                                        dy += dx;
-                                        col.Width = dx + iw;
+                                        int share = (int) (fraction*rem);
+                                        sharesTotal += share;
+                                        col.Width = share + iw;
                                     }
                                 }
                             }
@@ -216,13 +216,13 @@ namespace Cysavan.Net.Ui
 
                     if (target != null)
                     {
-                        Header.Impl.XVector v = target.Header.impl.GetVisibleXVector(target);
-                        Header.Impl.XVector w = target.Header.impl.GetVirtualXVector(target);
+                        Header.Impl.XVector visibleVector = target.Header.impl.GetVisibleXVector(target);
+                        Header.Impl.XVector virtualVector = target.Header.impl.GetVirtualXVector(target);
 
                         // If the visible and virtual X positions of the column at the left edge
                         // differ, that column is partly scrolled out, so that column itself is
                         // brought into view. Otherwise the previous visible column is used.
-                        if (v != null && w != null && v.X != w.X)
+                        if (visibleVector != null && virtualVector != null && visibleVector.X != virtualVector.X)
                         {
                             col = target;
                         }
