@@ -246,19 +246,19 @@ namespace Cysavan.Net.Ui
 
             public override bool Equals( object obj )
             {
-                var lt = obj as ThemeAppearance;
+                var theme = obj as ThemeAppearance;
                 return
-                        lt != null &&
-                                Equals( lt.ColumnNormal, ColumnNormal ) &&
-                                        Equals( lt.ColumnPressed, ColumnPressed ) &&
-                                                Equals( lt.ColumnHover, ColumnHover ) &&
-                                                        Equals( lt.GroupPanel, GroupPanel ) &&
-                                                                Equals( lt.RowSelector, RowSelector ) &&
-                                                                        Equals( lt.EvenRow, EvenRow ) &&
-                                                                                Equals( lt.OddRow, OddRow ) &&
-                                                                                        Equals( lt.Selection, Selection ) &&
-                                                                                                Equals( lt.Focus, Focus ) &&
-                                                                                                        Equals( lt.BackColor, BackColor );
+                        theme != null &&
+                                Equals( theme.ColumnNormal, ColumnNormal ) &&
+                                        Equals( theme.ColumnPressed, ColumnPressed ) &&
+                                                Equals( theme.ColumnHover, ColumnHover ) &&
+                                                        Equals( theme.GroupPanel, GroupPanel ) &&
+                                                                Equals( theme.RowSelector, RowSelector ) &&
+                                                                        Equals( theme.EvenRow, EvenRow ) &&
+                                                                                Equals( theme.OddRow, OddRow ) &&
+                                                                                        Equals( theme.Selection, Selection ) &&
+                                                                                                Equals( theme.Focus, Focus ) &&
+                                                                                                        Equals( theme.BackColor, BackColor );
             }
 
             public override int GetHashCode()
