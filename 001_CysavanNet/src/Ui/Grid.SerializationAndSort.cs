@@ -55,11 +55,11 @@ namespace Cysavan.Net.Ui {
 				_rowSelectorResizable = info.GetBoolean("RowSelectorResizable"); //$NON-NLS-1$
 				_rowSelectorAppearance = info.GetString("RowSelectorAppearance"); //$NON-NLS-1$
 
-				int num = info.GetInt32("ColumnHeadersCount"); //$NON-NLS-1$
+				int headerCount = info.GetInt32("ColumnHeadersCount"); //$NON-NLS-1$
 				_headerStates.Clear();
-				for (int i = 0; i < num; i++) {
-					Header.HeaderSerializationState value = (Header.HeaderSerializationState)info.GetValue("ColumnHeader_" + i.ToString(), typeof(Header.HeaderSerializationState)); //$NON-NLS-1$
-					_headerStates.Add(value);
+				for (int i = 0; i < headerCount; i++) {
+					Header.HeaderSerializationState headerState = (Header.HeaderSerializationState)info.GetValue("ColumnHeader_" + i.ToString(), typeof(Header.HeaderSerializationState)); //$NON-NLS-1$
+					_headerStates.Add(headerState);
 				}
 
 			}
@@ -103,8 +103,8 @@ namespace Cysavan.Net.Ui {
 
 				if (HeaderSerializer == null) HeaderSerializer = new XmlSerializer(typeof(Header.HeaderSerializationState));
 				while (reader.NodeType != XmlNodeType.EndElement) {
-					Header.HeaderSerializationState o = (Header.HeaderSerializationState)HeaderSerializer.Deserialize(reader);
-					if (o != null) _headerStates.Add(o);
+					Header.HeaderSerializationState headerState = (Header.HeaderSerializationState)HeaderSerializer.Deserialize(reader);
+					if (headerState != null) _headerStates.Add(headerState);
 				}
 				_headerStates.Sort(delegate(Header.HeaderSerializationState x, Header.HeaderSerializationState y) {
 					return x.Level == y.Level ? 0 : x.Level < y.Level ? -1 : 1;
