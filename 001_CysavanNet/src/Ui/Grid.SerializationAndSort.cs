@@ -114,7 +114,7 @@ namespace Cysavan.Net.Ui {
 			static XmlSerializer HeaderSerializer;
 
 			public void WriteXml(XmlWriter writer) {
-				writer.WriteAttributeString("version", 1.ToString()); //$NON-NLS-1$
+				writer.WriteAttributeString("version", version.ToString()); //$NON-NLS-1$
 				_gridAppearance.WriteXml(writer);
 				if (_rowSelectorVisible) writer.WriteAttributeString("RowSelectorVisible", _rowSelectorVisible.ToString(CultureInfo.InvariantCulture)); //$NON-NLS-1$
 				if (_rowSelectorWidth != 20) writer.WriteAttributeString("RowSelectorWidth", _rowSelectorWidth.ToString(CultureInfo.InvariantCulture)); //$NON-NLS-1$
@@ -601,7 +601,7 @@ namespace Cysavan.Net.Ui {
 				if (header != null) {
 					header.impl.BeginSort();
 					SortDirection sortDirection = column.SortDirection;
-					Boolean shiftpressed = (SafeNativeMethods.GetKeyState(0x10) & 0x8000) != 0;
+					Boolean shiftpressed = (SafeNativeMethods.GetKeyState((int)Keys.ShiftKey) & 0x8000) != 0;
 					if (shiftpressed) {
 						List<Column> toclear = new List<Column>();
 						foreach (Column uc in header.SortedColumns) {
@@ -613,7 +613,7 @@ namespace Cysavan.Net.Ui {
 						}
 					}
 					else {
-						Boolean controlpressed = (SafeNativeMethods.GetKeyState(0x11) & 0x8000) != 0;
+						Boolean controlpressed = (SafeNativeMethods.GetKeyState((int)Keys.ControlKey) & 0x8000) != 0;
 						if (!controlpressed) {
 							if (Object.Equals(SortDirection.Undefined, sortDirection)) {
 								SortDirection newdir = header.SortedColumns.Count == 0 ? SortDirection.Ascending : header.SortedColumns[header.SortedColumns.Count - 1].SortDirection;
