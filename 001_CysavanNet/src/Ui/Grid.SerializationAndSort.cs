@@ -55,11 +55,11 @@ namespace Cysavan.Net.Ui {
 				_rowSelectorResizable = info.GetBoolean("RowSelectorResizable"); //$NON-NLS-1$
 				_rowSelectorAppearance = info.GetString("RowSelectorAppearance"); //$NON-NLS-1$
 
-				int num = info.GetInt32("ColumnHeadersCount"); //$NON-NLS-1$
+				int headerCount = info.GetInt32("ColumnHeadersCount"); //$NON-NLS-1$
 				_headerStates.Clear();
-				for (int i = 0; i < num; i++) {
-					Header.HeaderSerializationState value = (Header.HeaderSerializationState)info.GetValue("ColumnHeader_" + i.ToString(), typeof(Header.HeaderSerializationState)); //$NON-NLS-1$
-					_headerStates.Add(value);
+				for (int i = 0; i < headerCount; i++) {
+					Header.HeaderSerializationState headerState = (Header.HeaderSerializationState)info.GetValue("ColumnHeader_" + i.ToString(), typeof(Header.HeaderSerializationState)); //$NON-NLS-1$
+					_headerStates.Add(headerState);
 				}
 
 			}
@@ -103,8 +103,8 @@ namespace Cysavan.Net.Ui {
 
 				if (HeaderSerializer == null) HeaderSerializer = new XmlSerializer(typeof(Header.HeaderSerializationState));
 				while (reader.NodeType != XmlNodeType.EndElement) {
-					Header.HeaderSerializationState o = (Header.HeaderSerializationState)HeaderSerializer.Deserialize(reader);
-					if (o != null) _headerStates.Add(o);
+					Header.HeaderSerializationState headerState = (Header.HeaderSerializationState)HeaderSerializer.Deserialize(reader);
+					if (headerState != null) _headerStates.Add(headerState);
 				}
 				_headerStates.Sort(delegate(Header.HeaderSerializationState x, Header.HeaderSerializationState y) {
 					return x.Level == y.Level ? 0 : x.Level < y.Level ? -1 : 1;
@@ -114,7 +114,7 @@ namespace Cysavan.Net.Ui {
 			static XmlSerializer HeaderSerializer;
 
 			public void WriteXml(XmlWriter writer) {
-				writer.WriteAttributeString("version", 1.ToString()); //$NON-NLS-1$
+				writer.WriteAttributeString("version", version.ToString()); //$NON-NLS-1$
 				_gridAppearance.WriteXml(writer);
 				if (_rowSelectorVisible) writer.WriteAttributeString("RowSelectorVisible", _rowSelectorVisible.ToString(CultureInfo.InvariantCulture)); //$NON-NLS-1$
 				if (_rowSelectorWidth != 20) writer.WriteAttributeString("RowSelectorWidth", _rowSelectorWidth.ToString(CultureInfo.InvariantCulture)); //$NON-NLS-1$
@@ -601,7 +601,7 @@ namespace Cysavan.Net.Ui {
 				if (header != null) {
 					header.impl.BeginSort();
 					SortDirection sortDirection = column.SortDirection;
-					Boolean shiftpressed = (SafeNativeMethods.GetKeyState(0x10) & 0x8000) != 0;
+					Boolean shiftpressed = (SafeNativeMethods.GetKeyState((int)Keys.ShiftKey) & 0x8000) != 0;
 					if (shiftpressed) {
 						List<Column> toclear = new List<Column>();
 						foreach (Column uc in header.SortedColumns) {
@@ -613,7 +613,7 @@ namespace Cysavan.Net.Ui {
 						}
 					}
 					else {
-						Boolean controlpressed = (SafeNativeMethods.GetKeyState(0x11) & 0x8000) != 0;
+						Boolean controlpressed = (SafeNativeMethods.GetKeyState((int)Keys.ControlKey) & 0x8000) != 0;
 						if (!controlpressed) {
 							if (Object.Equals(SortDirection.Undefined, sortDirection)) {
 								SortDirection newdir = header.SortedColumns.Count == 0 ? SortDirection.Ascending : header.SortedColumns[header.SortedColumns.Count - 1].SortDirection;
