@@ -41,19 +41,19 @@ namespace Cysavan.Net.Ui
 
             #region Private Fields
 
-            Cysavan.Net.Internal.TransparentImageHolder arrowDown1;
-            Cysavan.Net.Internal.TransparentImageHolder arrowLeft1;
-            Cysavan.Net.Internal.TransparentImageHolder arrowRight1;
-            Cysavan.Net.Internal.TransparentImageHolder arrowUp1;
+            Cysavan.Net.Internal.TransparentImageHolder arrowDown;
+            Cysavan.Net.Internal.TransparentImageHolder arrowLeft;
+            Cysavan.Net.Internal.TransparentImageHolder arrowRight;
+            Cysavan.Net.Internal.TransparentImageHolder arrowUp;
             Cell currentCell;
             Timer dragColumnTimer;
             Bitmap draggingBitmap;
             Rectangle draggingHeaderRectangle = Rectangle.Empty;
             Column draggingColumn;
-            Cysavan.Net.Internal.TransparentImageHolder draggingImage1;
-            Point draggingImageLocaion = Point.Empty;
+            Cysavan.Net.Internal.TransparentImageHolder draggingImage;
+            Point draggingImageLocation = Point.Empty;
             Cell hotCell;
-            Cysavan.Net.Internal.TransparentImageHolder iconDelete1;
+            Cysavan.Net.Internal.TransparentImageHolder iconDelete;
             readonly Grid grid;
             Timer resizeColumnTimer;
             Column resizingColumn;
@@ -257,38 +257,38 @@ namespace Cysavan.Net.Ui
             /// </summary>
             void CancelColumnDragging()
             {
-                if (draggingImage1 != null)
+                if (draggingImage != null)
                 {
-                    draggingImage1.Dispose();
-                    draggingImage1 = null;
+                    draggingImage.Dispose();
+                    draggingImage = null;
                 }
-                if (arrowDown1 != null)
+                if (arrowDown != null)
                 {
-                    arrowDown1.Dispose();
-                    arrowDown1 = null;
+                    arrowDown.Dispose();
+                    arrowDown = null;
                 }
-                if (arrowUp1 != null)
+                if (arrowUp != null)
                 {
-                    arrowUp1.Dispose();
-                    arrowUp1 = null;
+                    arrowUp.Dispose();
+                    arrowUp = null;
                 }
-                if (arrowLeft1 != null)
+                if (arrowLeft != null)
                 {
-                    arrowLeft1.Dispose();
-                    arrowLeft1 = null;
+                    arrowLeft.Dispose();
+                    arrowLeft = null;
                 }
-                if (arrowRight1 != null)
+                if (arrowRight != null)
                 {
-                    arrowRight1.Dispose();
-                    arrowRight1 = null;
+                    arrowRight.Dispose();
+                    arrowRight = null;
                 }
-                if (iconDelete1 != null)
+                if (iconDelete != null)
                 {
-                    iconDelete1.Dispose();
-                    iconDelete1 = null;
+                    iconDelete.Dispose();
+                    iconDelete = null;
                 }
 
-                draggingImage1 = null;
+                draggingImage = null;
 
                 draggingColumn = null;
                 draggingHeaderRectangle = Rectangle.Empty;
@@ -299,7 +299,7 @@ namespace Cysavan.Net.Ui
                     draggingBitmap = null;
                 }
 
-                draggingImageLocaion = Point.Empty;
+                draggingImageLocation = Point.Empty;
 
                 if (dragColumnTimer != null)
                 {

@@ -453,45 +453,45 @@ namespace Cysavan.Net.Ui
 
 					int indent = PaintHelper.HierarchicalIndent(grid, draggingColumn.Header.Level);
 					// These images are created once and reused by later drags.
-					if (arrowUp1 == null)
+					if (arrowUp == null)
 					{
-						arrowUp1 = new TransparentImageHolder(); 
-						arrowUp1.BackgroundImage = Resources.arrow_up;
+						arrowUp = new TransparentImageHolder(); 
+						arrowUp.BackgroundImage = Resources.arrow_up;
 					}
-					if (arrowDown1 == null)
+					if (arrowDown == null)
 					{
-						arrowDown1 = new TransparentImageHolder(); 
-						arrowDown1.BackgroundImage = Resources.arrow_down;
+						arrowDown = new TransparentImageHolder(); 
+						arrowDown.BackgroundImage = Resources.arrow_down;
 					}
-					if (arrowLeft1 == null)
+					if (arrowLeft == null)
 					{
-						arrowLeft1 = new TransparentImageHolder(); 
-						arrowLeft1.BackgroundImage = Resources.arrow_left;
+						arrowLeft = new TransparentImageHolder(); 
+						arrowLeft.BackgroundImage = Resources.arrow_left;
 					}
-					if (arrowRight1 == null)
+					if (arrowRight == null)
 					{
-						arrowRight1 = new TransparentImageHolder(); 
-						arrowRight1.BackgroundImage = Resources.arrow_right;
+						arrowRight = new TransparentImageHolder(); 
+						arrowRight.BackgroundImage = Resources.arrow_right;
 					}
-					if (iconDelete1 == null)
+					if (iconDelete == null)
 					{
-						iconDelete1 = new TransparentImageHolder(); 
-						iconDelete1.BackgroundImage = Resources.icon_delete;
+						iconDelete = new TransparentImageHolder(); 
+						iconDelete.BackgroundImage = Resources.icon_delete;
 					}
 
 					// This is the top of the column panel, the bottom ColumnPanelHeight pixels of
 					// the header; the scroll arrows are centred in it. With bottom 60, panel 24
 					// and arrow 16, y is 36 and the arrow top is 40.
 					int y = draggingHeaderRectangle.Bottom - draggingColumn.Header.ColumnPanelHeight;
-					arrowLeft1.Location = 
+					arrowLeft.Location = 
 						grid.PointToScreen(
 							new Point(indent, y + 
-							(draggingColumn.Header.ColumnPanelHeight - arrowLeft1.Height) / 2));
-					arrowRight1.Location = 
+							(draggingColumn.Header.ColumnPanelHeight - arrowLeft.Height) / 2));
+					arrowRight.Location = 
 						grid.PointToScreen(
 						new Point(
-						grid.ClientRectangle.Right - arrowRight1.Width, 
-						y + (draggingColumn.Header.ColumnPanelHeight - arrowRight1.Height) / 2));
+						grid.ClientRectangle.Right - arrowRight.Width, 
+						y + (draggingColumn.Header.ColumnPanelHeight - arrowRight.Height) / 2));
 
 					
 					draggingBitmap = new System.Drawing.Bitmap(rcScreen.Size.Width, rcScreen.Size.Height);
@@ -521,11 +521,11 @@ namespace Cysavan.Net.Ui
 						grid.OnPaintColumnCaption(pe);
 					}
 
-					draggingImage1 = new TransparentImageHolder(); 
-					draggingImage1.Location = grid.PointToScreen(rcScreen.Location);					
-					draggingImageLocaion = rcScreen.Location;
-					draggingImage1.BackgroundImage = draggingBitmap;
-					draggingImage1.ShowNonActive();
+					draggingImage = new TransparentImageHolder(); 
+					draggingImage.Location = grid.PointToScreen(rcScreen.Location);					
+					draggingImageLocation = rcScreen.Location;
+					draggingImage.BackgroundImage = draggingBitmap;
+					draggingImage.ShowNonActive();
 					
 					
 					// The first tick uses the timer's default interval, then switches to
@@ -574,23 +574,23 @@ namespace Cysavan.Net.Ui
 
 			private void DoDragColumn(Point newLocation)
 			{
-				if (draggingImage1 != null && draggingColumn != null)
+				if (draggingImage != null && draggingColumn != null)
 				{
 					// The image moves by the mouse offset from startPoint, keeping the grab
 					// position within it.
-					draggingImage1.Location = grid.PointToScreen(
-						new Point(draggingImageLocaion.X + (newLocation.X - startPoint.X),
-						draggingImageLocaion.Y + (newLocation.Y - startPoint.Y)));
+					draggingImage.Location = grid.PointToScreen(
+						new Point(draggingImageLocation.X + (newLocation.X - startPoint.X),
+						draggingImageLocation.Y + (newLocation.Y - startPoint.Y)));
 
 					// The delete icon is centred on the dragged image and shown only while
 					// MakeColumnInvisible holds.
-					iconDelete1.Location = new Point(
-						draggingImage1.Left + (draggingImage1.Width - iconDelete1.Width) / 2, 
-						draggingImage1.Top + (draggingImage1.Height - iconDelete1.Height) / 2);
+					iconDelete.Location = new Point(
+						draggingImage.Left + (draggingImage.Width - iconDelete.Width) / 2, 
+						draggingImage.Top + (draggingImage.Height - iconDelete.Height) / 2);
 					if (MakeColumnInvisible())
-						iconDelete1.ShowNonActive();
+						iconDelete.ShowNonActive();
 					else
-						iconDelete1.Visible = false;
+						iconDelete.Visible = false;
 
 					// Toggling Enabled restarts the countdown, so the scroll tick waits
 					// initialTimerInterval after every move.
@@ -701,14 +701,14 @@ namespace Cysavan.Net.Ui
 				
 				
 				if (mouseInHeader && mouseLocation.X < indent && this.LeftDraggingColumnToEnsureVisible() != null) // show scroll left arrow
-					arrowLeft1.ShowNonActive();
+					arrowLeft.ShowNonActive();
 				else
-					arrowLeft1.Visible = false;
+					arrowLeft.Visible = false;
 
 				if (mouseInHeader && mouseLocation.X > grid.ClientRectangle.Width && this.RightDraggingColumnToEnsureVisible() != null) // show scroll right arrow
-					arrowRight1.ShowNonActive();
+					arrowRight.ShowNonActive();
 				else
-					arrowRight1.Visible = false;
+					arrowRight.Visible = false;
 
 				if (this.CanShowInsertionArrows())
 				{
@@ -723,13 +723,13 @@ namespace Cysavan.Net.Ui
 							// sits above the column, the up arrow below it.
 							if (mouseLocation.X >= rcScreen.X + rcScreen.Width / 2)
 							{
-								arrowDown1.Location = grid.PointToScreen(new Point(rcScreen.Right  - arrowDown1.Width / 2, rcScreen.Top - arrowDown1.Height));
-								arrowUp1.Location = grid.PointToScreen(new Point(rcScreen.Right - arrowUp1.Width / 2, rcScreen.Bottom));
+								arrowDown.Location = grid.PointToScreen(new Point(rcScreen.Right  - arrowDown.Width / 2, rcScreen.Top - arrowDown.Height));
+								arrowUp.Location = grid.PointToScreen(new Point(rcScreen.Right - arrowUp.Width / 2, rcScreen.Bottom));
 							}
 							else
 							{
-								arrowDown1.Location = grid.PointToScreen(new Point(rcScreen.Left - arrowDown1.Width / 2, rcScreen.Top - arrowDown1.Height));
-								arrowUp1.Location = grid.PointToScreen(new Point(rcScreen.Left - arrowUp1.Width / 2, rcScreen.Bottom));
+								arrowDown.Location = grid.PointToScreen(new Point(rcScreen.Left - arrowDown.Width / 2, rcScreen.Top - arrowDown.Height));
+								arrowUp.Location = grid.PointToScreen(new Point(rcScreen.Left - arrowUp.Width / 2, rcScreen.Bottom));
 							}
 						}
 						else
@@ -750,21 +750,21 @@ namespace Cysavan.Net.Ui
 									const int groupingArrowOffset = 4;
 									int x = (grouping ? 
 										rcScreen.Right + groupingArrowOffset : 
-										rcScreen.Left - groupingArrowOffset - 1) - arrowDown1.Width / 2;
-									arrowDown1.Location = grid.PointToScreen(new Point(x, draggingHeaderRectangle.Top - arrowDown1.Height));
-									arrowUp1.Location = grid.PointToScreen(new Point(x, draggingHeaderRectangle.Bottom - draggingColumn.Header.ColumnPanelHeight));
+										rcScreen.Left - groupingArrowOffset - 1) - arrowDown.Width / 2;
+									arrowDown.Location = grid.PointToScreen(new Point(x, draggingHeaderRectangle.Top - arrowDown.Height));
+									arrowUp.Location = grid.PointToScreen(new Point(x, draggingHeaderRectangle.Bottom - draggingColumn.Header.ColumnPanelHeight));
 								}
 							}
 						}
-						arrowDown1.ShowNonActive();
-						arrowUp1.ShowNonActive();
+						arrowDown.ShowNonActive();
+						arrowUp.ShowNonActive();
 						return;
 					}
 				}
 				else
 				{
-					arrowUp1.Visible = false;
-					arrowDown1.Visible = false;
+					arrowUp.Visible = false;
+					arrowDown.Visible = false;
 				}
 			}
 
