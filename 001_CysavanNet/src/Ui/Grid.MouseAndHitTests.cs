@@ -356,12 +356,12 @@ namespace Cysavan.Net.Ui
                         // The grid takes focus on a left press before hit testing, so that editors
                         // and keyboard navigation target it.
                         grid.Focus();
-                        HitTestInfo location;
+                        HitTestInfo hitInfo;
 
                         if (!IsCaptured)
                         {
-                            location = grid.HitTest(e.Location);
-                            switch (location)
+                            hitInfo = grid.HitTest(e.Location);
+                            switch (hitInfo)
                             {
                                 // Clicking the header selector removes the header's filter.
                                 case HitTestInfo.HeaderSelector:
@@ -385,26 +385,26 @@ namespace Cysavan.Net.Ui
                                     break;
 
                                 case HitTestInfo.CellHorizontalSeparator:
-                                    Cell resizeCell = grid.HitTests.CellTest(e.Location);
+                                    Cell rowResizeCell = grid.HitTests.CellTest(e.Location);
                                     // When in-place editing is possible and no cell is being
                                     // edited, a press on the separator edits the cell instead of
                                     // resizing the row. The separator area overlaps the cell edge.
-                                    if (resizeCell != null && grid.EditInPlace.Enabled && resizeCell.Editable && grid.impl.editingCell == null)
+                                    if (rowResizeCell != null && grid.EditInPlace.Enabled && rowResizeCell.Editable && grid.impl.editingCell == null)
                                     {
                                         _state = State.CellEdit;
-                                        resizeCell.Edit(StartEditReason.LButtonClick, e.Location);
+                                        rowResizeCell.Edit(StartEditReason.LButtonClick, e.Location);
                                         Cancel();
                                     }
                                     else if (grid.RowSelector.Resizable
-                                        && resizeCell != null
-                                        && CanResizeCell(resizeCell))
+                                        && rowResizeCell != null
+                                        && CanResizeCell(rowResizeCell))
                                     {
                                         Cursor.Current = Cursors.HSplit;
                                         Begin(State.RowResize);
                                         // The initial height is stored so ResizeRow() can apply
                                         // the drag offset measured from startPoint.
-                                        resizingRow = resizeCell._row;
-                                        resizingRowInitialHeight = resizeCell._row.Height;
+                                        resizingRow = rowResizeCell._row;
+                                        resizingRowInitialHeight = rowResizeCell._row.Height;
                                     }
                                     break;
 
@@ -435,24 +435,24 @@ namespace Cysavan.Net.Ui
                                     break;
 
                                 case HitTestInfo.CellVerticalSeparator:
-                                    Cell resizeCell1 = grid.HitTests.CellTest(e.Location);
-                                    if (resizeCell1 != null && grid.EditInPlace.Enabled && resizeCell1.Editable && grid.impl.editingCell == null)
+                                    Cell columnResizeCell = grid.HitTests.CellTest(e.Location);
+                                    if (columnResizeCell != null && grid.EditInPlace.Enabled && columnResizeCell.Editable && grid.impl.editingCell == null)
                                     {
                                         _state = State.CellEdit;
-                                        resizeCell1.Edit(StartEditReason.LButtonClick, e.Location);
+                                        columnResizeCell.Edit(StartEditReason.LButtonClick, e.Location);
                                         Cancel();
                                     }
-                                    else if (resizeCell1 != null && CanResizeCell(resizeCell1) && resizeCell1.Column.Resizable && resizeCell1.Column.Header.CanResizeColumns && !resizeCell1.Column.Header.Visible)
+                                    else if (columnResizeCell != null && CanResizeCell(columnResizeCell) && columnResizeCell.Column.Resizable && columnResizeCell.Column.Header.CanResizeColumns && !columnResizeCell.Column.Header.Visible)
                                     {
                                         Cursor.Current = Cursors.VSplit;
                                         Begin(State.ColumnResize);
-                                        resizingColumn = resizeCell1.Column;
-                                        _resizingColumnInitialWidth = resizeCell1.Column.Width;
+                                        resizingColumn = columnResizeCell.Column;
+                                        _resizingColumnInitialWidth = columnResizeCell.Column.Width;
                                         // The widths of all visible columns are stored, because
                                         // resizing one column can change the others. The
                                         // dictionary was cleared above, so Add cannot hit a
                                         // duplicate key.
-                                        foreach (Column column in resizeCell1.Column.Header.VisibleColumns)
+                                        foreach (Column column in columnResizeCell.Column.Header.VisibleColumns)
                                         {
                                             _initialWidths.Add(column, column.Width);
                                         }
@@ -482,8 +482,8 @@ namespace Cysavan.Net.Ui
                                         // adding a row instead of editing or selecting.
                                         if (cell.Row != null && cell.Row.DataAccessor is Grid.Impl.BindingListAddHandler.DataIndicatorAccessor)
                                         {
-                                            Grid.Impl.BindingListAddHandler.DataIndicatorAccessor ida = (Grid.Impl.BindingListAddHandler.DataIndicatorAccessor)cell.Row.DataAccessor;
-                                            ida.BeginAddRow();
+                                            Grid.Impl.BindingListAddHandler.DataIndicatorAccessor indicatorAccessor = (Grid.Impl.BindingListAddHandler.DataIndicatorAccessor)cell.Row.DataAccessor;
+                                            indicatorAccessor.BeginAddRow();
                                         }
                                         else if (grid.EditInPlace.Enabled && cell.Editable)
                                         {
@@ -522,11 +522,11 @@ namespace Cysavan.Net.Ui
                                     break;
 
                                 case HitTestInfo.RowEmptyRight:
-                                    Row empty = grid.HitTests.RowTest(e.Location);
-                                    if (empty != null && empty.DataAccessor is Grid.Impl.BindingListAddHandler.DataIndicatorAccessor)
+                                    Row emptyRightRow = grid.HitTests.RowTest(e.Location);
+                                    if (emptyRightRow != null && emptyRightRow.DataAccessor is Grid.Impl.BindingListAddHandler.DataIndicatorAccessor)
                                     {
-                                        Grid.Impl.BindingListAddHandler.DataIndicatorAccessor ida = (Grid.Impl.BindingListAddHandler.DataIndicatorAccessor)empty.DataAccessor;
-                                        ida.BeginAddRow();
+                                        Grid.Impl.BindingListAddHandler.DataIndicatorAccessor indicatorAccessor = (Grid.Impl.BindingListAddHandler.DataIndicatorAccessor)emptyRightRow.DataAccessor;
+                                        indicatorAccessor.BeginAddRow();
                                     }
                                     else
                                     {
@@ -555,8 +555,8 @@ namespace Cysavan.Net.Ui
                         if (IsCaptured) Cancel();
                         else
                         {
-                            location = grid.HitTest(e.Location);
-                            switch (location)
+                            hitInfo = grid.HitTest(e.Location);
+                            switch (hitInfo)
                             {
                                 case HitTestInfo.HeaderEmptyRight:
                                 case HitTestInfo.Column:
@@ -584,8 +584,8 @@ namespace Cysavan.Net.Ui
 
                 // The cell under the pointer is repainted after every press to update its pressed
                 // or hot look.
-                Cell cell1 = grid.HitTests.CellTest(e.Location);
-                if (cell1 != null) cell1.Invalidate();
+                Cell cellUnderPointer = grid.HitTests.CellTest(e.Location);
+                if (cellUnderPointer != null) cellUnderPointer.Invalidate();
 
             }
 
@@ -597,7 +597,7 @@ namespace Cysavan.Net.Ui
                     Rectangle columnBounds = grid.HitTests.ColumnVisibleBoundsTest(location);
                     // The editor service drops the filter UI below the column's visible bounds.
                     // Disposing it closes the drop-down.
-                    using (Cysavan.Net.Internal.EditInPlace.WindowsFormsEditorService wfes = new Cysavan.Net.Internal.EditInPlace.WindowsFormsEditorService(grid, filter, columnBounds, false, null, false))
+                    using (Cysavan.Net.Internal.EditInPlace.WindowsFormsEditorService editorService = new Cysavan.Net.Internal.EditInPlace.WindowsFormsEditorService(grid, filter, columnBounds, false, null, false))
                     {
                         // FilterEditing stays true only while EditValue runs, so code that depends
                         // on it can tell an interactive edit from a programmatic one.
@@ -605,7 +605,7 @@ namespace Cysavan.Net.Ui
                         // A filter that is its own editor (StringFilter) filters while it is typed in.
                         if (column.impl.Filter == null)
                             column.impl.Filter = filter as IFilter;
-                        object val = filter.EditValue(wfes, column);
+                        object val = filter.EditValue(editorService, column);
                         column.impl.FilterEditing = false;
                         // Returning the column itself means nothing changed. Any other value
                         // replaces the filter, and a value that is not an IFilter sets it to null.
@@ -646,8 +646,8 @@ namespace Cysavan.Net.Ui
                         switch (e.Button)
                         {
                             case MouseButtons.Left:
-                                HitTestInfo location = grid.HitTest(e.Location);
-                                if (location == HitTestInfo.Column || location == HitTestInfo.GroupedColumn)
+                                HitTestInfo hitInfo = grid.HitTest(e.Location);
+                                if (hitInfo == HitTestInfo.Column || hitInfo == HitTestInfo.GroupedColumn)
                                 {
                                     // Sorting requires the press and the release to hit the same
                                     // sortable column, so a press that was dragged off the column
@@ -862,11 +862,11 @@ namespace Cysavan.Net.Ui
                         Column hit = header.impl.HitTest(pt.X - headerOffset);
                         if (hit != null && pt.Y >= headerOffsetY - header.ColumnPanelHeight)
                         {
-                            Header.Impl.XVector xVector2 = header.impl.GetVirtualXVector(hit);
+                            Header.Impl.XVector xVector = header.impl.GetVirtualXVector(hit);
                             // The separator is the last 4 pixels of the column's virtual span. For
                             // example, with X=100, Width=80 and an offset of 20, x from 196 to 199
                             // hits it.
-                            int span = xVector2.X + headerOffset + xVector2.Width;
+                            int span = xVector.X + headerOffset + xVector.Width;
                             if (pt.X >= span - 4 && pt.X < span) return hit;
                         }
                     }

@@ -21,9 +21,9 @@ namespace Cysavan.Net.Ui
 				var cell = grid.HitTests.CellTest(location);
 				// A hot cell exists only while no cell is being edited and edit-in-place is on;
 				// otherwise it is cleared.
-				var hotCell = grid.impl.editingCell == null && grid.EditInPlace.Enabled ? cell : null;
-				SetHotCell(hotCell);
-				if (hotCell != null)
+				var newHotCell = grid.impl.editingCell == null && grid.EditInPlace.Enabled ? cell : null;
+				SetHotCell(newHotCell);
+				if (newHotCell != null)
 				{
 					// Stop then Start restarts the countdown, so cellPartialTextTimer fires only
 					// after the mouse rests over a hot cell.
@@ -422,16 +422,16 @@ namespace Cysavan.Net.Ui
 										column.Adjust(true, true);
 									break;
 								case HitTestInfo.CellHorizontalSeparator:
-									Cell cell2 = grid.HitTests.CellTest(e.Location);
-									if (grid.RowSelector.Resizable && CanResizeCell(cell2) && cell2._row != null)
-										cell2._row.Adjust();
+									Cell rowResizeCell = grid.HitTests.CellTest(e.Location);
+									if (grid.RowSelector.Resizable && CanResizeCell(rowResizeCell) && rowResizeCell._row != null)
+										rowResizeCell._row.Adjust();
 									break;
 								case HitTestInfo.RowSeparator:
 									if (grid.RowSelector.Resizable && grid.impl.editingCell == null)
 									{
-										Row row2 = grid.HitTests.RowSeparatorTest(e.Location);
-										if (row2 != null)
-											row2.Adjust();
+										Row resizeRow = grid.HitTests.RowSeparatorTest(e.Location);
+										if (resizeRow != null)
+											resizeRow.Adjust();
 									}
 									break;
 							}
