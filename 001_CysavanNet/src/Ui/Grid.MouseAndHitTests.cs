@@ -203,8 +203,7 @@ namespace Cysavan.Net.Ui
                 if (!IsCaptured)
                 {
                     _state = newState;
-                    Point location = Cursor.Position;
-                    startPoint = grid.PointToClient(location);
+                    startPoint = grid.PointToClient(Cursor.Position);
                 }
             }
 
@@ -316,8 +315,7 @@ namespace Cysavan.Net.Ui
             {
                 get
                 {
-                    Point location = grid.PointToClient(Cursor.Position);
-                    return GetLassoBounds(location);
+                    return GetLassoBounds(grid.PointToClient(Cursor.Position));
                 }
             }
 
@@ -611,8 +609,7 @@ namespace Cysavan.Net.Ui
                         // replaces the filter, and a value that is not an IFilter sets it to null.
                         if (column != val)
                         {
-                            IFilter iFilter = val as IFilter;
-                            column.impl.Filter = iFilter;
+                            column.impl.Filter = val as IFilter;
                         }
                         column.Invalidate();
                     }
@@ -714,8 +711,7 @@ namespace Cysavan.Net.Ui
                                 Cell c = row[column];
                                 Rectangle cellRect = c.VisibleBounds;
                                 if (cellRect.Contains(pt)) return c;
-                                Column next = (i + 1) < header.VisibleColumns.Count ? header.VisibleColumns[i + 1] : null;
-                                column = next;
+                                column = (i + 1) < header.VisibleColumns.Count ? header.VisibleColumns[i + 1] : null;
                                 i++;
                             }
                             column = null;

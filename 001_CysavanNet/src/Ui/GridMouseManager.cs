@@ -378,10 +378,9 @@ namespace Cysavan.Net.Ui
 					pt.Y = Math.Max(pt.Y, clientArea.Top);
 					pt.Y = Math.Min(pt.Y, clientArea.Bottom);
 
-					Rectangle r = new Rectangle(
+					return new Rectangle(
 						Math.Min(pt.X, _dragRowStartPoint.Value.X), Math.Min(pt.Y, _dragRowStartPoint.Value.Y),
-						Math.Abs(pt.X - _dragRowStartPoint.Value.X), Math.Abs(pt.Y - _dragRowStartPoint.Value.Y));					
-					return r;
+						Math.Abs(pt.X - _dragRowStartPoint.Value.X), Math.Abs(pt.Y - _dragRowStartPoint.Value.Y));
 				}
 				else
 					return Rectangle.Empty;
@@ -624,8 +623,8 @@ namespace Cysavan.Net.Ui
 						// visible columns or insertion arrows apply.
 						if (draggingColumn.Header.VisibleColumns.Count == 0 || CanShowInsertionArrows()) // locus column
 						{							
-							var rcScreen = grid.HitTests.ColumnVisibleBoundsTest(new Point(newLocation.X, newLocation.Y));
-							Column column = grid.HitTests.ColumnTest(new Point(newLocation.X, newLocation.Y));
+							var rcScreen = grid.HitTests.ColumnVisibleBoundsTest(newLocation);
+							Column column = grid.HitTests.ColumnTest(newLocation);
 							if (column != null && rcScreen.Width > 0 && rcScreen.Height > 0)
 							{
 								int newIndex;
@@ -712,8 +711,8 @@ namespace Cysavan.Net.Ui
 
 				if (this.CanShowInsertionArrows())
 				{
-					var rcScreen = grid.HitTests.ColumnVisibleBoundsTest(new Point(mouseLocation.X, mouseLocation.Y));
-					Column column = grid.HitTests.ColumnTest(new Point(mouseLocation.X, mouseLocation.Y));
+					var rcScreen = grid.HitTests.ColumnVisibleBoundsTest(mouseLocation);
+					Column column = grid.HitTests.ColumnTest(mouseLocation);
 					if (column != null && rcScreen.Width > 0 && rcScreen.Height > 0)
 					{
 						if (mouseInHeader)
@@ -782,8 +781,7 @@ namespace Cysavan.Net.Ui
 					else
 						if (pt.Y < startPoint.Y)
 						{
-							int h = Math.Max(0, resizingRowInitialHeight - (startPoint.Y - pt.Y));
-							resizingRow.Height = h;
+							resizingRow.Height = Math.Max(0, resizingRowInitialHeight - (startPoint.Y - pt.Y));
 						}
 				}
 			}
