@@ -83,7 +83,7 @@ namespace Cysavan.Net.Ui
 								// A drag starts only once the mouse is more than 5 pixels from the
 								// press point on either axis. From (100,50), (105,54) does not
 								// start one; (106,50) does.
-								if (!(Math.Abs(p.X - location.X) <= 5 && Math.Abs(_dragRowStartPoint.Value.Y - location.Y) <= 5))
+								if (!(Math.Abs(p.X - location.X) <= dragDistance && Math.Abs(_dragRowStartPoint.Value.Y - location.Y) <= dragDistance))
 								{
 									// Precedence: drag-and-drop when _dragStartSelected is set and
 									// it is enabled. Otherwise a multi-select lasso. Otherwise the
@@ -127,7 +127,7 @@ namespace Cysavan.Net.Ui
 						case State.ColumnButtonDown:
 							// This threshold is inclusive: a move of exactly 5 pixels turns the
 							// header press into a drag, and only for a Movable column.
-							if (Math.Abs(location.X - startPoint.X) >= 5 || Math.Abs(location.Y - startPoint.Y) >= 5)
+							if (Math.Abs(location.X - startPoint.X) >= dragDistance || Math.Abs(location.Y - startPoint.Y) >= dragDistance)
 							{
 								var column = grid.HitTests.ColumnTest(startPoint);
 								if (column != null && column.Movable)
