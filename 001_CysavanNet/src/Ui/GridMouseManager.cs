@@ -43,7 +43,7 @@ namespace Cysavan.Net.Ui
 					switch (hit)
 					{
 						case HitTestInfo.CellHorizontalSeparator:
-							// suppress cell resizeing when editing cell
+							// suppress cell resizing when editing cell
 							if (cell != null && grid.EditInPlace.Enabled && cell.Editable)
 								Cursor.Current = Cursors.Arrow;
 							else if (grid.RowSelector.Resizable && CanResizeCell(cell))
@@ -55,7 +55,7 @@ namespace Cysavan.Net.Ui
 								Cursor.Current = Cursors.HSplit;
 							break;
 						case HitTestInfo.CellVerticalSeparator:
-							// suppress column resizeing when editing cell
+							// suppress column resizing when editing cell
 							if (cell != null && grid.EditInPlace.Enabled && cell.Editable)
 								Cursor.Current = Cursors.Arrow;
 							else
