@@ -21,9 +21,9 @@ namespace Cysavan.Net.Ui
 				var cell = grid.HitTests.CellTest(location);
 				// A hot cell exists only while no cell is being edited and edit-in-place is on;
 				// otherwise it is cleared.
-				var hotCell = grid.impl.editingCell == null && grid.EditInPlace.Enabled ? cell : null;
-				SetHotCell(hotCell);
-				if (hotCell != null)
+				var newHotCell = grid.impl.editingCell == null && grid.EditInPlace.Enabled ? cell : null;
+				SetHotCell(newHotCell);
+				if (newHotCell != null)
 				{
 					// Stop then Start restarts the countdown, so cellPartialTextTimer fires only
 					// after the mouse rests over a hot cell.
@@ -43,7 +43,7 @@ namespace Cysavan.Net.Ui
 					switch (hit)
 					{
 						case HitTestInfo.CellHorizontalSeparator:
-							// suppress cell resizeing when editing cell
+							// suppress cell resizing when editing cell
 							if (cell != null && grid.EditInPlace.Enabled && cell.Editable)
 								Cursor.Current = Cursors.Arrow;
 							else if (grid.RowSelector.Resizable && CanResizeCell(cell))
@@ -55,7 +55,7 @@ namespace Cysavan.Net.Ui
 								Cursor.Current = Cursors.HSplit;
 							break;
 						case HitTestInfo.CellVerticalSeparator:
-							// suppress column resizeing when editing cell
+							// suppress column resizing when editing cell
 							if (cell != null && grid.EditInPlace.Enabled && cell.Editable)
 								Cursor.Current = Cursors.Arrow;
 							else
@@ -83,7 +83,7 @@ namespace Cysavan.Net.Ui
 								// A drag starts only once the mouse is more than 5 pixels from the
 								// press point on either axis. From (100,50), (105,54) does not
 								// start one; (106,50) does.
-								if (!(Math.Abs(p.X - location.X) <= 5 && Math.Abs(_dragRowStartPoint.Value.Y - location.Y) <= 5))
+								if (!(Math.Abs(p.X - location.X) <= dragDistance && Math.Abs(_dragRowStartPoint.Value.Y - location.Y) <= dragDistance))
 								{
 									// Precedence: drag-and-drop when _dragStartSelected is set and
 									// it is enabled. Otherwise a multi-select lasso. Otherwise the
@@ -127,7 +127,7 @@ namespace Cysavan.Net.Ui
 						case State.ColumnButtonDown:
 							// This threshold is inclusive: a move of exactly 5 pixels turns the
 							// header press into a drag, and only for a Movable column.
-							if (Math.Abs(location.X - startPoint.X) >= 5 || Math.Abs(location.Y - startPoint.Y) >= 5)
+							if (Math.Abs(location.X - startPoint.X) >= dragDistance || Math.Abs(location.Y - startPoint.Y) >= dragDistance)
 							{
 								var column = grid.HitTests.ColumnTest(startPoint);
 								if (column != null && column.Movable)
@@ -378,10 +378,9 @@ namespace Cysavan.Net.Ui
 					pt.Y = Math.Max(pt.Y, clientArea.Top);
 					pt.Y = Math.Min(pt.Y, clientArea.Bottom);
 
-					Rectangle r = new Rectangle(
+					return new Rectangle(
 						Math.Min(pt.X, _dragRowStartPoint.Value.X), Math.Min(pt.Y, _dragRowStartPoint.Value.Y),
-						Math.Abs(pt.X - _dragRowStartPoint.Value.X), Math.Abs(pt.Y - _dragRowStartPoint.Value.Y));					
-					return r;
+						Math.Abs(pt.X - _dragRowStartPoint.Value.X), Math.Abs(pt.Y - _dragRowStartPoint.Value.Y));
 				}
 				else
 					return Rectangle.Empty;
@@ -422,16 +421,16 @@ namespace Cysavan.Net.Ui
 										column.Adjust(true, true);
 									break;
 								case HitTestInfo.CellHorizontalSeparator:
-									Cell cell2 = grid.HitTests.CellTest(e.Location);
-									if (grid.RowSelector.Resizable && CanResizeCell(cell2) && cell2._row != null)
-										cell2._row.Adjust();
+									Cell rowResizeCell = grid.HitTests.CellTest(e.Location);
+									if (grid.RowSelector.Resizable && CanResizeCell(rowResizeCell) && rowResizeCell._row != null)
+										rowResizeCell._row.Adjust();
 									break;
 								case HitTestInfo.RowSeparator:
 									if (grid.RowSelector.Resizable && grid.impl.editingCell == null)
 									{
-										Row row2 = grid.HitTests.RowSeparatorTest(e.Location);
-										if (row2 != null)
-											row2.Adjust();
+										Row resizeRow = grid.HitTests.RowSeparatorTest(e.Location);
+										if (resizeRow != null)
+											resizeRow.Adjust();
 									}
 									break;
 							}
@@ -453,45 +452,45 @@ namespace Cysavan.Net.Ui
 
 					int indent = PaintHelper.HierarchicalIndent(grid, draggingColumn.Header.Level);
 					// These images are created once and reused by later drags.
-					if (arrowUp1 == null)
+					if (arrowUp == null)
 					{
-						arrowUp1 = new TransparentImageHolder(); 
-						arrowUp1.BackgroundImage = Resources.arrow_up;
+						arrowUp = new TransparentImageHolder(); 
+						arrowUp.BackgroundImage = Resources.arrow_up;
 					}
-					if (arrowDown1 == null)
+					if (arrowDown == null)
 					{
-						arrowDown1 = new TransparentImageHolder(); 
-						arrowDown1.BackgroundImage = Resources.arrow_down;
+						arrowDown = new TransparentImageHolder(); 
+						arrowDown.BackgroundImage = Resources.arrow_down;
 					}
-					if (arrowLeft1 == null)
+					if (arrowLeft == null)
 					{
-						arrowLeft1 = new TransparentImageHolder(); 
-						arrowLeft1.BackgroundImage = Resources.arrow_left;
+						arrowLeft = new TransparentImageHolder(); 
+						arrowLeft.BackgroundImage = Resources.arrow_left;
 					}
-					if (arrowRight1 == null)
+					if (arrowRight == null)
 					{
-						arrowRight1 = new TransparentImageHolder(); 
-						arrowRight1.BackgroundImage = Resources.arrow_right;
+						arrowRight = new TransparentImageHolder(); 
+						arrowRight.BackgroundImage = Resources.arrow_right;
 					}
-					if (iconDelete1 == null)
+					if (iconDelete == null)
 					{
-						iconDelete1 = new TransparentImageHolder(); 
-						iconDelete1.BackgroundImage = Resources.icon_delete;
+						iconDelete = new TransparentImageHolder(); 
+						iconDelete.BackgroundImage = Resources.icon_delete;
 					}
 
 					// This is the top of the column panel, the bottom ColumnPanelHeight pixels of
 					// the header; the scroll arrows are centred in it. With bottom 60, panel 24
 					// and arrow 16, y is 36 and the arrow top is 40.
 					int y = draggingHeaderRectangle.Bottom - draggingColumn.Header.ColumnPanelHeight;
-					arrowLeft1.Location = 
+					arrowLeft.Location = 
 						grid.PointToScreen(
 							new Point(indent, y + 
-							(draggingColumn.Header.ColumnPanelHeight - arrowLeft1.Height) / 2));
-					arrowRight1.Location = 
+							(draggingColumn.Header.ColumnPanelHeight - arrowLeft.Height) / 2));
+					arrowRight.Location = 
 						grid.PointToScreen(
 						new Point(
-						grid.ClientRectangle.Right - arrowRight1.Width, 
-						y + (draggingColumn.Header.ColumnPanelHeight - arrowRight1.Height) / 2));
+						grid.ClientRectangle.Right - arrowRight.Width, 
+						y + (draggingColumn.Header.ColumnPanelHeight - arrowRight.Height) / 2));
 
 					
 					draggingBitmap = new System.Drawing.Bitmap(rcScreen.Size.Width, rcScreen.Size.Height);
@@ -521,11 +520,11 @@ namespace Cysavan.Net.Ui
 						grid.OnPaintColumnCaption(pe);
 					}
 
-					draggingImage1 = new TransparentImageHolder(); 
-					draggingImage1.Location = grid.PointToScreen(rcScreen.Location);					
-					draggingImageLocaion = rcScreen.Location;
-					draggingImage1.BackgroundImage = draggingBitmap;
-					draggingImage1.ShowNonActive();
+					draggingImage = new TransparentImageHolder(); 
+					draggingImage.Location = grid.PointToScreen(rcScreen.Location);					
+					draggingImageLocation = rcScreen.Location;
+					draggingImage.BackgroundImage = draggingBitmap;
+					draggingImage.ShowNonActive();
 					
 					
 					// The first tick uses the timer's default interval, then switches to
@@ -574,23 +573,23 @@ namespace Cysavan.Net.Ui
 
 			private void DoDragColumn(Point newLocation)
 			{
-				if (draggingImage1 != null && draggingColumn != null)
+				if (draggingImage != null && draggingColumn != null)
 				{
 					// The image moves by the mouse offset from startPoint, keeping the grab
 					// position within it.
-					draggingImage1.Location = grid.PointToScreen(
-						new Point(draggingImageLocaion.X + (newLocation.X - startPoint.X),
-						draggingImageLocaion.Y + (newLocation.Y - startPoint.Y)));
+					draggingImage.Location = grid.PointToScreen(
+						new Point(draggingImageLocation.X + (newLocation.X - startPoint.X),
+						draggingImageLocation.Y + (newLocation.Y - startPoint.Y)));
 
 					// The delete icon is centred on the dragged image and shown only while
 					// MakeColumnInvisible holds.
-					iconDelete1.Location = new Point(
-						draggingImage1.Left + (draggingImage1.Width - iconDelete1.Width) / 2, 
-						draggingImage1.Top + (draggingImage1.Height - iconDelete1.Height) / 2);
+					iconDelete.Location = new Point(
+						draggingImage.Left + (draggingImage.Width - iconDelete.Width) / 2, 
+						draggingImage.Top + (draggingImage.Height - iconDelete.Height) / 2);
 					if (MakeColumnInvisible())
-						iconDelete1.ShowNonActive();
+						iconDelete.ShowNonActive();
 					else
-						iconDelete1.Visible = false;
+						iconDelete.Visible = false;
 
 					// Toggling Enabled restarts the countdown, so the scroll tick waits
 					// initialTimerInterval after every move.
@@ -624,8 +623,8 @@ namespace Cysavan.Net.Ui
 						// visible columns or insertion arrows apply.
 						if (draggingColumn.Header.VisibleColumns.Count == 0 || CanShowInsertionArrows()) // locus column
 						{							
-							var rcScreen = grid.HitTests.ColumnVisibleBoundsTest(new Point(newLocation.X, newLocation.Y));
-							Column column = grid.HitTests.ColumnTest(new Point(newLocation.X, newLocation.Y));
+							var rcScreen = grid.HitTests.ColumnVisibleBoundsTest(newLocation);
+							Column column = grid.HitTests.ColumnTest(newLocation);
 							if (column != null && rcScreen.Width > 0 && rcScreen.Height > 0)
 							{
 								int newIndex;
@@ -701,19 +700,19 @@ namespace Cysavan.Net.Ui
 				
 				
 				if (mouseInHeader && mouseLocation.X < indent && this.LeftDraggingColumnToEnsureVisible() != null) // show scroll left arrow
-					arrowLeft1.ShowNonActive();
+					arrowLeft.ShowNonActive();
 				else
-					arrowLeft1.Visible = false;
+					arrowLeft.Visible = false;
 
 				if (mouseInHeader && mouseLocation.X > grid.ClientRectangle.Width && this.RightDraggingColumnToEnsureVisible() != null) // show scroll right arrow
-					arrowRight1.ShowNonActive();
+					arrowRight.ShowNonActive();
 				else
-					arrowRight1.Visible = false;
+					arrowRight.Visible = false;
 
 				if (this.CanShowInsertionArrows())
 				{
-					var rcScreen = grid.HitTests.ColumnVisibleBoundsTest(new Point(mouseLocation.X, mouseLocation.Y));
-					Column column = grid.HitTests.ColumnTest(new Point(mouseLocation.X, mouseLocation.Y));
+					var rcScreen = grid.HitTests.ColumnVisibleBoundsTest(mouseLocation);
+					Column column = grid.HitTests.ColumnTest(mouseLocation);
 					if (column != null && rcScreen.Width > 0 && rcScreen.Height > 0)
 					{
 						if (mouseInHeader)
@@ -723,13 +722,13 @@ namespace Cysavan.Net.Ui
 							// sits above the column, the up arrow below it.
 							if (mouseLocation.X >= rcScreen.X + rcScreen.Width / 2)
 							{
-								arrowDown1.Location = grid.PointToScreen(new Point(rcScreen.Right  - arrowDown1.Width / 2, rcScreen.Top - arrowDown1.Height));
-								arrowUp1.Location = grid.PointToScreen(new Point(rcScreen.Right - arrowUp1.Width / 2, rcScreen.Bottom));
+								arrowDown.Location = grid.PointToScreen(new Point(rcScreen.Right  - arrowDown.Width / 2, rcScreen.Top - arrowDown.Height));
+								arrowUp.Location = grid.PointToScreen(new Point(rcScreen.Right - arrowUp.Width / 2, rcScreen.Bottom));
 							}
 							else
 							{
-								arrowDown1.Location = grid.PointToScreen(new Point(rcScreen.Left - arrowDown1.Width / 2, rcScreen.Top - arrowDown1.Height));
-								arrowUp1.Location = grid.PointToScreen(new Point(rcScreen.Left - arrowUp1.Width / 2, rcScreen.Bottom));
+								arrowDown.Location = grid.PointToScreen(new Point(rcScreen.Left - arrowDown.Width / 2, rcScreen.Top - arrowDown.Height));
+								arrowUp.Location = grid.PointToScreen(new Point(rcScreen.Left - arrowUp.Width / 2, rcScreen.Bottom));
 							}
 						}
 						else
@@ -750,21 +749,21 @@ namespace Cysavan.Net.Ui
 									const int groupingArrowOffset = 4;
 									int x = (grouping ? 
 										rcScreen.Right + groupingArrowOffset : 
-										rcScreen.Left - groupingArrowOffset - 1) - arrowDown1.Width / 2;
-									arrowDown1.Location = grid.PointToScreen(new Point(x, draggingHeaderRectangle.Top - arrowDown1.Height));
-									arrowUp1.Location = grid.PointToScreen(new Point(x, draggingHeaderRectangle.Bottom - draggingColumn.Header.ColumnPanelHeight));
+										rcScreen.Left - groupingArrowOffset - 1) - arrowDown.Width / 2;
+									arrowDown.Location = grid.PointToScreen(new Point(x, draggingHeaderRectangle.Top - arrowDown.Height));
+									arrowUp.Location = grid.PointToScreen(new Point(x, draggingHeaderRectangle.Bottom - draggingColumn.Header.ColumnPanelHeight));
 								}
 							}
 						}
-						arrowDown1.ShowNonActive();
-						arrowUp1.ShowNonActive();
+						arrowDown.ShowNonActive();
+						arrowUp.ShowNonActive();
 						return;
 					}
 				}
 				else
 				{
-					arrowUp1.Visible = false;
-					arrowDown1.Visible = false;
+					arrowUp.Visible = false;
+					arrowDown.Visible = false;
 				}
 			}
 
@@ -782,8 +781,7 @@ namespace Cysavan.Net.Ui
 					else
 						if (pt.Y < startPoint.Y)
 						{
-							int h = Math.Max(0, resizingRowInitialHeight - (startPoint.Y - pt.Y));
-							resizingRow.Height = h;
+							resizingRow.Height = Math.Max(0, resizingRowInitialHeight - (startPoint.Y - pt.Y));
 						}
 				}
 			}
