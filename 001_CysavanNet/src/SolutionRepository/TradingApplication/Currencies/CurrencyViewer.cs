@@ -11,7 +11,7 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
     {
         private readonly Dictionary<CurrencyType, CurrencyRate> rates = new Dictionary<CurrencyType, CurrencyRate>();
         private readonly Timer timer = new Timer();
-        private readonly Random r = new Random();
+        private readonly Random random = new Random();
 
         private readonly Color hotRowColumnColor = Color.FromArgb(40, Color.Blue);
         private readonly Color hotMirroredRowColumnColor = Color.FromArgb(40, Color.Orange);
@@ -278,21 +278,21 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
             }
             // Enum.ToObject over 0..Count-1 assumes the CurrencyType values are contiguous from
             // zero.
-            var c1 = (CurrencyType) Enum.ToObject(typeof (CurrencyType), r.Next(rates.Count));
-            var c2 = (CurrencyType) Enum.ToObject(typeof (CurrencyType), r.Next(rates.Count));
+            var fromCurrency = (CurrencyType) Enum.ToObject(typeof (CurrencyType), random.Next(rates.Count));
+            var toCurrency = (CurrencyType) Enum.ToObject(typeof (CurrencyType), random.Next(rates.Count));
             // A diagonal pick leaves that tick without a change.
-            if (!Equals(c1, c2))
+            if (!Equals(fromCurrency, toCurrency))
             {
-                double d = rates[c1][c2].Rate;
+                double rate = rates[fromCurrency][toCurrency].Rate;
 
-                double amp = 1.0/r.Next(200, 400);
-                amp = r.Next()%2 == 0 ? amp : -amp;
+                double amp = 1.0/random.Next(200, 400);
+                amp = random.Next()%2 == 0 ? amp : -amp;
 
-                d = d*(1 + amp);
-                // A rate that was zero stays zero, so the 1/d below cannot divide by zero.
-                d = d == 0 ? rates[c1][c2].Rate : d;
-                rates[c1][c2].Rate = d;
-                rates[c2][c1].Rate = 1/d;
+                rate = rate*(1 + amp);
+                // A rate that was zero stays zero, so the 1/rate below cannot divide by zero.
+                rate = rate == 0 ? rates[fromCurrency][toCurrency].Rate : rate;
+                rates[fromCurrency][toCurrency].Rate = rate;
+                rates[toCurrency][fromCurrency].Rate = 1/rate;
             }
         }
 
