@@ -305,19 +305,19 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
         /// </remarks>
         private void PopulateCrossRates()
         {
-            // Each non-USD row is derived as USD→c2 ÷ USD→c1. For example, EUR/GBP = 0.6549 /
-            // 0.7781 ≈ 0.8417. Pairs with a non-positive USD rate keep their default value.
-            foreach (KeyValuePair<CurrencyType, CurrencyRate> r in rates)
+            // Each non-USD row is derived as USD→currency ÷ USD→main currency. For example, EUR/GBP =
+            // 0.6549 / 0.7781 ≈ 0.8417. Pairs with a non-positive USD rate keep their default value.
+            foreach (KeyValuePair<CurrencyType, CurrencyRate> entry in rates)
             {
-                CurrencyType c = r.Key;
-                if (c == CurrencyType.USD) continue;
-                foreach (CurrencyType c2 in Enum.GetValues(typeof (CurrencyType)))
+                CurrencyType mainCurrency = entry.Key;
+                if (mainCurrency == CurrencyType.USD) continue;
+                foreach (CurrencyType currency in Enum.GetValues(typeof (CurrencyType)))
                 {
-                    double usdtoC1 = rates[CurrencyType.USD][c].Rate;
-                    double usdtoC2 = rates[CurrencyType.USD][c2].Rate;
-                    if (usdtoC1 > 0 && usdtoC2 > 0)
+                    double usdToMain = rates[CurrencyType.USD][mainCurrency].Rate;
+                    double usdToCurrency = rates[CurrencyType.USD][currency].Rate;
+                    if (usdToMain > 0 && usdToCurrency > 0)
                     {
-                        r.Value[c2].Rate = usdtoC2/usdtoC1;
+                        entry.Value[currency].Rate = usdToCurrency/usdToMain;
                     }
                 }
             }
@@ -330,9 +330,9 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
         {
             // Rows are added in dictionary insertion order, which is enum order, so row index
             // equals the currency value. GetMirroredCell and the diagonal test rely on this.
-            foreach (KeyValuePair<CurrencyType, CurrencyRate> d in rates)
+            foreach (KeyValuePair<CurrencyType, CurrencyRate> entry in rates)
             {
-                grid.Rows.Add(new CurrencyRow(d.Value));
+                grid.Rows.Add(new CurrencyRow(entry.Value));
             }
         }
 
