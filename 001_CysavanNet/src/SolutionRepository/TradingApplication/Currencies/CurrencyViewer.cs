@@ -348,13 +348,13 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
         private Cell GetMirroredCell(Cell cell)
         {
             // The mirror of cell (A row, B column) is cell (B row, A column), which holds the
-            // inverse rate. The row lookup by (int)c2 depends on rows being in enum order.
+            // inverse rate. The row lookup by (int)columnCurrency depends on rows being in enum order.
             if (cell != null && cell.Row != null && cell.Column != null && cell.Row.DataObject != null)
             {
-                CurrencyType c1 = ((CurrencyRate) cell.Row.DataObject).MainCurrency;
-                var c2 = (CurrencyType) Enum.Parse(typeof (CurrencyType), cell.Column.Id);
-                Row r = grid.Rows[(int) c2];
-                return r == null || r[c1.ToString()] == null ? null : r[c1.ToString()];
+                CurrencyType rowCurrency = ((CurrencyRate) cell.Row.DataObject).MainCurrency;
+                var columnCurrency = (CurrencyType) Enum.Parse(typeof (CurrencyType), cell.Column.Id);
+                Row mirroredRow = grid.Rows[(int) columnCurrency];
+                return mirroredRow == null || mirroredRow[rowCurrency.ToString()] == null ? null : mirroredRow[rowCurrency.ToString()];
             }
             return null;
         }
