@@ -109,8 +109,8 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
                 }
                 else
                 {
-                    Cell c = GetMirroredCell(e.Grid.HitTests.CellTest(p));
-                    if (c != null && c.Column != null && c.Column.Equals(e.Column))
+                    Cell mirroredCell = GetMirroredCell(e.Grid.HitTests.CellTest(p));
+                    if (mirroredCell != null && mirroredCell.Column != null && mirroredCell.Column.Equals(e.Column))
                     {
                         e.Appearance.BackColor = PaintHelper.AlphaBlend(e.Appearance.BackColor, hotMirroredSelectorColor);
                         e.Appearance.GradientEndBackColor = PaintHelper.AlphaBlend(e.Appearance.GradientEndBackColor,
@@ -133,8 +133,8 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
                 }
                 else
                 {
-                    Cell c = GetMirroredCell(e.Grid.HitTests.CellTest(cursorPoint));
-                    if (c != null && c.Row != null && c.Row.VisibleIndex == e.Row.VisibleIndex)
+                    Cell mirroredCell = GetMirroredCell(e.Grid.HitTests.CellTest(cursorPoint));
+                    if (mirroredCell != null && mirroredCell.Row != null && mirroredCell.Row.VisibleIndex == e.Row.VisibleIndex)
                     {
                         e.RowSelectorAppearance.BackColor = PaintHelper.AlphaBlend(e.RowSelectorAppearance.BackColor,
                             hotMirroredSelectorColor);
@@ -160,9 +160,9 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
             // strict rise counts as green.
             grid.RowUpdated += (sender, e) =>
             {
-                CurrencyType c = (CurrencyType) Enum.Parse(typeof (CurrencyType), e.DataField.Id);
-                var r = (CurrencyRate) e.Row.DataObject;
-                var color = r[c].Rate > r[c].PrevRate
+                CurrencyType currency = (CurrencyType) Enum.Parse(typeof (CurrencyType), e.DataField.Id);
+                var rate = (CurrencyRate) e.Row.DataObject;
+                var color = rate[currency].Rate > rate[currency].PrevRate
                     ? Color.FromArgb(40, Color.Green)
                     : Color.FromArgb(40, Color.Red);
                 e.Row[e.DataField.Id].Highlight(TimeSpan.FromMilliseconds(1000), color);
@@ -174,8 +174,8 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
             {
                 if (e.Cell.Row != null && e.Cell.Column != null)
                 {
-                    var c = (CurrencyType) Enum.Parse(typeof (CurrencyType), e.Cell.Column.Id);
-                    if ((int) c > e.Cell.Row.VisibleIndex)
+                    var columnCurrency = (CurrencyType) Enum.Parse(typeof (CurrencyType), e.Cell.Column.Id);
+                    if ((int) columnCurrency > e.Cell.Row.VisibleIndex)
                     {
                         e.Appearance.ForeColor = topRight.ForeColor;
                         e.Appearance.BackColor = topRight.BackColor;
@@ -183,7 +183,7 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
                         e.Appearance.GradientDirection = topRight.GradientDirection;
                         e.Appearance.GradientEnabled = topRight.GradientEnabled;
                     }
-                    else if ((int) c < e.Cell.Row.VisibleIndex)
+                    else if ((int) columnCurrency < e.Cell.Row.VisibleIndex)
                     {
                         e.Appearance.ForeColor = bottomLeft.ForeColor;
                         e.Appearance.BackColor = bottomLeft.BackColor;
@@ -214,15 +214,15 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
                     }
                     // When the cursor is over no cell, CellTest yields null, GetMirroredCell
                     // returns null and no orange tint is applied.
-                    Cell m = GetMirroredCell(e.Grid.HitTests.CellTest(cursorPoint));
-                    if (m != null && m.Row.VisibleIndex == e.Cell.Row.VisibleIndex)
+                    Cell mirroredCell = GetMirroredCell(e.Grid.HitTests.CellTest(cursorPoint));
+                    if (mirroredCell != null && mirroredCell.Row.VisibleIndex == e.Cell.Row.VisibleIndex)
                     {
                         e.Appearance.BackColor = PaintHelper.AlphaBlend(e.Appearance.BackColor,
                             hotMirroredRowColumnColor);
                         e.Appearance.GradientEndBackColor = PaintHelper.AlphaBlend(e.Appearance.GradientEndBackColor,
                             hotMirroredRowColumnColor);
                     }
-                    if (m != null && m.Column.VisibleIndex == e.Cell.Column.VisibleIndex)
+                    if (mirroredCell != null && mirroredCell.Column.VisibleIndex == e.Cell.Column.VisibleIndex)
                     {
                         e.Appearance.BackColor = PaintHelper.AlphaBlend(e.Appearance.BackColor,
                             hotMirroredRowColumnColor);
@@ -231,11 +231,11 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
                     }
                     // Only the hovered cell and its mirror get the strongest tint and a black
                     // frame; PaintAll runs first so the frame is drawn on top of the content.
-                    Cell cCell = e.Grid.HitTests.CellTest(e.Grid.PointToClient(Cursor.Position));
-                    if (e.Cell.Equals(cCell) || e.Cell.Equals(m))
+                    Cell hoveredCell = e.Grid.HitTests.CellTest(e.Grid.PointToClient(Cursor.Position));
+                    if (e.Cell.Equals(hoveredCell) || e.Cell.Equals(mirroredCell))
                     {
 
-                        Color color = e.Cell.Equals(m) ? hotMirroredCellColor : hotCellColor;
+                        Color color = e.Cell.Equals(mirroredCell) ? hotMirroredCellColor : hotCellColor;
                         e.Appearance.BackColor = PaintHelper.AlphaBlend(e.Appearance.BackColor, color);
                         e.Appearance.GradientEndBackColor = PaintHelper.AlphaBlend(e.Appearance.GradientEndBackColor,
                             color);
