@@ -199,8 +199,7 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
                     // The tints below stack through alpha blending, so a cell in both the hot row
                     // and the hot column gets hotRowColumnColor twice and ends up darker.
                     Point cursorPoint = e.Grid.PointToClient(Cursor.Position);
-                    Rectangle rowBounds = e.Cell.Row.Bounds;
-                    if (rowBounds.Contains(cursorPoint))
+                    if (e.Cell.Row.Bounds.Contains(cursorPoint))
                     {
                         e.Appearance.BackColor = PaintHelper.AlphaBlend(e.Appearance.BackColor, hotRowColumnColor);
                         e.Appearance.GradientEndBackColor = PaintHelper.AlphaBlend(e.Appearance.GradientEndBackColor, hotRowColumnColor);
