@@ -11,7 +11,7 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
     {
         private readonly Dictionary<CurrencyType, CurrencyRate> rates = new Dictionary<CurrencyType, CurrencyRate>();
         private readonly Timer timer = new Timer();
-        private readonly Random r = new Random();
+        private readonly Random random = new Random();
 
         private readonly Color hotRowColumnColor = Color.FromArgb(40, Color.Blue);
         private readonly Color hotMirroredRowColumnColor = Color.FromArgb(40, Color.Orange);
@@ -109,8 +109,8 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
                 }
                 else
                 {
-                    Cell c = GetMirroredCell(e.Grid.HitTests.CellTest(p));
-                    if (c != null && c.Column != null && c.Column.Equals(e.Column))
+                    Cell mirroredCell = GetMirroredCell(e.Grid.HitTests.CellTest(p));
+                    if (mirroredCell != null && mirroredCell.Column != null && mirroredCell.Column.Equals(e.Column))
                     {
                         e.Appearance.BackColor = PaintHelper.AlphaBlend(e.Appearance.BackColor, hotMirroredSelectorColor);
                         e.Appearance.GradientEndBackColor = PaintHelper.AlphaBlend(e.Appearance.GradientEndBackColor,
@@ -133,8 +133,8 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
                 }
                 else
                 {
-                    Cell c = GetMirroredCell(e.Grid.HitTests.CellTest(cursorPoint));
-                    if (c != null && c.Row != null && c.Row.VisibleIndex == e.Row.VisibleIndex)
+                    Cell mirroredCell = GetMirroredCell(e.Grid.HitTests.CellTest(cursorPoint));
+                    if (mirroredCell != null && mirroredCell.Row != null && mirroredCell.Row.VisibleIndex == e.Row.VisibleIndex)
                     {
                         e.RowSelectorAppearance.BackColor = PaintHelper.AlphaBlend(e.RowSelectorAppearance.BackColor,
                             hotMirroredSelectorColor);
@@ -160,9 +160,9 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
             // strict rise counts as green.
             grid.RowUpdated += (sender, e) =>
             {
-                CurrencyType c = (CurrencyType) Enum.Parse(typeof (CurrencyType), e.DataField.Id);
-                var r = (CurrencyRate) e.Row.DataObject;
-                var color = r[c].Rate > r[c].PrevRate
+                CurrencyType currency = (CurrencyType) Enum.Parse(typeof (CurrencyType), e.DataField.Id);
+                var rate = (CurrencyRate) e.Row.DataObject;
+                var color = rate[currency].Rate > rate[currency].PrevRate
                     ? Color.FromArgb(40, Color.Green)
                     : Color.FromArgb(40, Color.Red);
                 e.Row[e.DataField.Id].Highlight(TimeSpan.FromMilliseconds(1000), color);
@@ -174,8 +174,8 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
             {
                 if (e.Cell.Row != null && e.Cell.Column != null)
                 {
-                    var c = (CurrencyType) Enum.Parse(typeof (CurrencyType), e.Cell.Column.Id);
-                    if ((int) c > e.Cell.Row.VisibleIndex)
+                    var columnCurrency = (CurrencyType) Enum.Parse(typeof (CurrencyType), e.Cell.Column.Id);
+                    if ((int) columnCurrency > e.Cell.Row.VisibleIndex)
                     {
                         e.Appearance.ForeColor = topRight.ForeColor;
                         e.Appearance.BackColor = topRight.BackColor;
@@ -183,7 +183,7 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
                         e.Appearance.GradientDirection = topRight.GradientDirection;
                         e.Appearance.GradientEnabled = topRight.GradientEnabled;
                     }
-                    else if ((int) c < e.Cell.Row.VisibleIndex)
+                    else if ((int) columnCurrency < e.Cell.Row.VisibleIndex)
                     {
                         e.Appearance.ForeColor = bottomLeft.ForeColor;
                         e.Appearance.BackColor = bottomLeft.BackColor;
@@ -199,8 +199,7 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
                     // The tints below stack through alpha blending, so a cell in both the hot row
                     // and the hot column gets hotRowColumnColor twice and ends up darker.
                     Point cursorPoint = e.Grid.PointToClient(Cursor.Position);
-                    Rectangle rowBounds = e.Cell.Row.Bounds;
-                    if (rowBounds.Contains(cursorPoint))
+                    if (e.Cell.Row.Bounds.Contains(cursorPoint))
                     {
                         e.Appearance.BackColor = PaintHelper.AlphaBlend(e.Appearance.BackColor, hotRowColumnColor);
                         e.Appearance.GradientEndBackColor = PaintHelper.AlphaBlend(e.Appearance.GradientEndBackColor, hotRowColumnColor);
@@ -214,15 +213,15 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
                     }
                     // When the cursor is over no cell, CellTest yields null, GetMirroredCell
                     // returns null and no orange tint is applied.
-                    Cell m = GetMirroredCell(e.Grid.HitTests.CellTest(cursorPoint));
-                    if (m != null && m.Row.VisibleIndex == e.Cell.Row.VisibleIndex)
+                    Cell mirroredCell = GetMirroredCell(e.Grid.HitTests.CellTest(cursorPoint));
+                    if (mirroredCell != null && mirroredCell.Row.VisibleIndex == e.Cell.Row.VisibleIndex)
                     {
                         e.Appearance.BackColor = PaintHelper.AlphaBlend(e.Appearance.BackColor,
                             hotMirroredRowColumnColor);
                         e.Appearance.GradientEndBackColor = PaintHelper.AlphaBlend(e.Appearance.GradientEndBackColor,
                             hotMirroredRowColumnColor);
                     }
-                    if (m != null && m.Column.VisibleIndex == e.Cell.Column.VisibleIndex)
+                    if (mirroredCell != null && mirroredCell.Column.VisibleIndex == e.Cell.Column.VisibleIndex)
                     {
                         e.Appearance.BackColor = PaintHelper.AlphaBlend(e.Appearance.BackColor,
                             hotMirroredRowColumnColor);
@@ -231,11 +230,11 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
                     }
                     // Only the hovered cell and its mirror get the strongest tint and a black
                     // frame; PaintAll runs first so the frame is drawn on top of the content.
-                    Cell cCell = e.Grid.HitTests.CellTest(e.Grid.PointToClient(Cursor.Position));
-                    if (e.Cell.Equals(cCell) || e.Cell.Equals(m))
+                    Cell hoveredCell = e.Grid.HitTests.CellTest(e.Grid.PointToClient(Cursor.Position));
+                    if (e.Cell.Equals(hoveredCell) || e.Cell.Equals(mirroredCell))
                     {
 
-                        Color color = e.Cell.Equals(m) ? hotMirroredCellColor : hotCellColor;
+                        Color color = e.Cell.Equals(mirroredCell) ? hotMirroredCellColor : hotCellColor;
                         e.Appearance.BackColor = PaintHelper.AlphaBlend(e.Appearance.BackColor, color);
                         e.Appearance.GradientEndBackColor = PaintHelper.AlphaBlend(e.Appearance.GradientEndBackColor,
                             color);
@@ -278,21 +277,21 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
             }
             // Enum.ToObject over 0..Count-1 assumes the CurrencyType values are contiguous from
             // zero.
-            var c1 = (CurrencyType) Enum.ToObject(typeof (CurrencyType), r.Next(rates.Count));
-            var c2 = (CurrencyType) Enum.ToObject(typeof (CurrencyType), r.Next(rates.Count));
+            var fromCurrency = (CurrencyType) Enum.ToObject(typeof (CurrencyType), random.Next(rates.Count));
+            var toCurrency = (CurrencyType) Enum.ToObject(typeof (CurrencyType), random.Next(rates.Count));
             // A diagonal pick leaves that tick without a change.
-            if (!Equals(c1, c2))
+            if (!Equals(fromCurrency, toCurrency))
             {
-                double d = rates[c1][c2].Rate;
+                double rate = rates[fromCurrency][toCurrency].Rate;
 
-                double amp = 1.0/r.Next(200, 400);
-                amp = r.Next()%2 == 0 ? amp : -amp;
+                double amp = 1.0/random.Next(200, 400);
+                amp = random.Next()%2 == 0 ? amp : -amp;
 
-                d = d*(1 + amp);
-                // A rate that was zero stays zero, so the 1/d below cannot divide by zero.
-                d = d == 0 ? rates[c1][c2].Rate : d;
-                rates[c1][c2].Rate = d;
-                rates[c2][c1].Rate = 1/d;
+                rate = rate*(1 + amp);
+                // A rate that was zero stays zero, so the 1/rate below cannot divide by zero.
+                rate = rate == 0 ? rates[fromCurrency][toCurrency].Rate : rate;
+                rates[fromCurrency][toCurrency].Rate = rate;
+                rates[toCurrency][fromCurrency].Rate = 1/rate;
             }
         }
 
@@ -305,19 +304,19 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
         /// </remarks>
         private void PopulateCrossRates()
         {
-            // Each non-USD row is derived as USD→c2 ÷ USD→c1. For example, EUR/GBP = 0.6549 /
-            // 0.7781 ≈ 0.8417. Pairs with a non-positive USD rate keep their default value.
-            foreach (KeyValuePair<CurrencyType, CurrencyRate> r in rates)
+            // Each non-USD row is derived as USD→currency ÷ USD→main currency. For example, EUR/GBP =
+            // 0.6549 / 0.7781 ≈ 0.8417. Pairs with a non-positive USD rate keep their default value.
+            foreach (KeyValuePair<CurrencyType, CurrencyRate> entry in rates)
             {
-                CurrencyType c = r.Key;
-                if (c == CurrencyType.USD) continue;
-                foreach (CurrencyType c2 in Enum.GetValues(typeof (CurrencyType)))
+                CurrencyType mainCurrency = entry.Key;
+                if (mainCurrency == CurrencyType.USD) continue;
+                foreach (CurrencyType currency in Enum.GetValues(typeof (CurrencyType)))
                 {
-                    double usdtoC1 = rates[CurrencyType.USD][c].Rate;
-                    double usdtoC2 = rates[CurrencyType.USD][c2].Rate;
-                    if (usdtoC1 > 0 && usdtoC2 > 0)
+                    double usdToMain = rates[CurrencyType.USD][mainCurrency].Rate;
+                    double usdToCurrency = rates[CurrencyType.USD][currency].Rate;
+                    if (usdToMain > 0 && usdToCurrency > 0)
                     {
-                        r.Value[c2].Rate = usdtoC2/usdtoC1;
+                        entry.Value[currency].Rate = usdToCurrency/usdToMain;
                     }
                 }
             }
@@ -330,9 +329,9 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
         {
             // Rows are added in dictionary insertion order, which is enum order, so row index
             // equals the currency value. GetMirroredCell and the diagonal test rely on this.
-            foreach (KeyValuePair<CurrencyType, CurrencyRate> d in rates)
+            foreach (KeyValuePair<CurrencyType, CurrencyRate> entry in rates)
             {
-                grid.Rows.Add(new CurrencyRow(d.Value));
+                grid.Rows.Add(new CurrencyRow(entry.Value));
             }
         }
 
@@ -348,13 +347,13 @@ namespace Cysavan.Net.SolutionRepository.TradingApplication.Currencies
         private Cell GetMirroredCell(Cell cell)
         {
             // The mirror of cell (A row, B column) is cell (B row, A column), which holds the
-            // inverse rate. The row lookup by (int)c2 depends on rows being in enum order.
+            // inverse rate. The row lookup by (int)columnCurrency depends on rows being in enum order.
             if (cell != null && cell.Row != null && cell.Column != null && cell.Row.DataObject != null)
             {
-                CurrencyType c1 = ((CurrencyRate) cell.Row.DataObject).MainCurrency;
-                var c2 = (CurrencyType) Enum.Parse(typeof (CurrencyType), cell.Column.Id);
-                Row r = grid.Rows[(int) c2];
-                return r == null || r[c1.ToString()] == null ? null : r[c1.ToString()];
+                CurrencyType rowCurrency = ((CurrencyRate) cell.Row.DataObject).MainCurrency;
+                var columnCurrency = (CurrencyType) Enum.Parse(typeof (CurrencyType), cell.Column.Id);
+                Row mirroredRow = grid.Rows[(int) columnCurrency];
+                return mirroredRow == null || mirroredRow[rowCurrency.ToString()] == null ? null : mirroredRow[rowCurrency.ToString()];
             }
             return null;
         }
