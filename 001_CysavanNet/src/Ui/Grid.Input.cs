@@ -37,14 +37,14 @@ namespace Cysavan.Net.Ui
 				case Keys.Down:
 				case Keys.Space:
 				case Keys.Return:
-				case Keys.Shift | Keys.Space | Keys.Back:
-				case Keys.Shift | Keys.Space | Keys.LButton:
-				case Keys.Shift | Keys.Space | Keys.LButton | Keys.RButton:
-				case Keys.Shift | Keys.Space | Keys.LButton | Keys.RButton | Keys.MButton:
-				case Keys.Shift | Keys.Space | Keys.RButton:
-				case Keys.Shift | Keys.Space | Keys.RButton | Keys.MButton:
-				case Keys.Shift | Keys.Space | Keys.MButton:
-				case Keys.Shift | Keys.Space | Keys.LButton | Keys.MButton:
+				case Keys.Shift | Keys.Down:
+				case Keys.Shift | Keys.Prior:
+				case Keys.Shift | Keys.End:
+				case Keys.Shift | Keys.Right:
+				case Keys.Shift | Keys.Next:
+				case Keys.Shift | Keys.Up:
+				case Keys.Shift | Keys.Home:
+				case Keys.Shift | Keys.Left:
 				case Keys.Escape:
 				case Keys.A:
 				case Keys.Control | Keys.Up:
@@ -129,7 +129,7 @@ namespace Cysavan.Net.Ui
 			switch (e.KeyCode)
 			{
 				case Keys.Down:
-				case Keys.Shift | Keys.Space | Keys.Back:
+				case Keys.Shift | Keys.Down:
 					if (!e.Control)
 					{
 						Row current = FocusedRow;
@@ -142,7 +142,7 @@ namespace Cysavan.Net.Ui
 					}
 					break;
 				case Keys.Up:
-				case Keys.Space | Keys.Shift | Keys.MButton | Keys.RButton:
+				case Keys.Shift | Keys.Up:
 					if (!e.Control)
 					{
 						Row current = FocusedRow;
@@ -155,7 +155,7 @@ namespace Cysavan.Net.Ui
 					}
 					break;
 				case Keys.Next:
-				case Keys.Space | Keys.Shift | Keys.RButton:
+				case Keys.Shift | Keys.Next:
 					if (!e.Control)
 					{
 						Row current = FocusedRow;
@@ -168,7 +168,7 @@ namespace Cysavan.Net.Ui
 					}
 					break;
 				case Keys.Prior:
-				case Keys.Shift | Keys.Space | Keys.LButton:
+				case Keys.Shift | Keys.Prior:
 					if (!e.Control)
 					{
 						Row current = FocusedRow;
@@ -181,7 +181,7 @@ namespace Cysavan.Net.Ui
 					}
 					break;
 				case Keys.Home:
-				case Keys.Space | Keys.Shift | Keys.MButton:
+				case Keys.Shift | Keys.Home:
 					if (!e.Control)
 					{
 						Row current = FocusedRow;
@@ -194,7 +194,7 @@ namespace Cysavan.Net.Ui
 					}
 					break;
 				case Keys.End:
-				case Keys.Shift | Keys.Space | Keys.LButton | Keys.RButton:
+				case Keys.Shift | Keys.End:
 					if (!e.Control)
 					{
 						Row current = FocusedRow;
@@ -207,7 +207,7 @@ namespace Cysavan.Net.Ui
 					}
 					break;
 				case Keys.Right:
-				case Keys.Shift | Keys.Space | Keys.LButton | Keys.RButton | Keys.MButton:
+				case Keys.Shift | Keys.Right:
 					if (!e.Control)
 					{
 						Row current = FocusedRow;
@@ -220,7 +220,7 @@ namespace Cysavan.Net.Ui
 					}
 					break;
 				case Keys.Left:
-				case Keys.Shift | Keys.Space | Keys.LButton | Keys.MButton:
+				case Keys.Shift | Keys.Left:
 					if (!e.Control)
 					{
 						Row current = FocusedRow;
