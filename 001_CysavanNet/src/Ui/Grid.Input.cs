@@ -68,12 +68,12 @@ namespace Cysavan.Net.Ui
 				bool control = (H.GetKeyState((int)Keys.ControlKey) & 0x8000) != 0;
 				if (control)
 				{
-					int _d = SystemInformation.MouseWheelScrollLines * (e.Delta / 120);
-					if (_d < 0)
+					int delta = SystemInformation.MouseWheelScrollLines * (e.Delta / 120);
+					if (delta < 0)
 					{
 						Navigation.Down();
 					}
-					else if (_d > 0)
+					else if (delta > 0)
 					{
 						Navigation.Up();
 					}
@@ -952,19 +952,19 @@ namespace Cysavan.Net.Ui
 			_lastMouseMove = Point.Empty;
 			if (!IsDisposed)
 			{
-				Point clien = PointToClient(Cursor.Position);
-				bool hited = HitTest(clien) == HitTestInfo.Cell;
-				Cell cell = HitTests.CellTest(clien);
+				Point client = PointToClient(Cursor.Position);
+				bool cellHit = HitTest(client) == HitTestInfo.Cell;
+				Cell cell = HitTests.CellTest(client);
 				if (cell != null)
 				{
-					if (hited)
+					if (cellHit)
 						impl.FireCellClicking(cell);
 				}
 				impl.MouseManager.DoMouseDown(e);
 				base.OnMouseDown(e);
 				if (cell != null)
 				{
-					if (hited)
+					if (cellHit)
 						impl.FireCellClicked(cell);
 
 				}
