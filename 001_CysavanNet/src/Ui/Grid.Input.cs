@@ -508,8 +508,7 @@ namespace Cysavan.Net.Ui
 					impl.ExpandAndScrollTimer = null;
 
 					Grid.Impl.LastTargedGrid = null;
-					DragContentEndEventArgs e1 = new DragContentEndEventArgs(this, res);
-					OnDragEnd(e1);
+					OnDragEnd(new DragContentEndEventArgs(this, res));
 					impl.DisposePositionIndicator();
 				}
 				finally
