@@ -493,7 +493,7 @@ namespace Cysavan.Net.Ui
 					Grid.Impl.DragAllowedEffects = e.AllowedEffects;
 
 					impl.ExpandAndScrollTimer = new System.Windows.Forms.Timer(); ;
-					impl.ExpandAndScrollTimer.Interval = 50;
+					impl.ExpandAndScrollTimer.Interval = Grid.Impl.ExpandAndScrollTimerInterval;
 					impl.ExpandAndScrollTimer.Tick += impl.OnExpandAndScrollTimerTick;
 					impl.ExpandAndScrollTimer.Start();
 
