@@ -340,7 +340,7 @@ namespace Cysavan.Net.Ui
 		{
 			return
 				!Object.Equals(ExpansionButtonBehaviour.HideWhenNoChildren, Hierarchy.ButtonBehaviour) ||
-				!Object.Equals((Int32)11, Hierarchy.ButtonWidth) ||
+				!Object.Equals(11, Hierarchy.ButtonWidth) ||
 				!Hierarchy.EnableHierarchicalLines ||
 				!Hierarchy.EnableHierarchicalFields ||
 				!Object.Equals(Color.Black, Hierarchy.HierarchicalLinesColor);
