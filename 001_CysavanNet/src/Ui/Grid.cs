@@ -40,10 +40,7 @@ namespace Cysavan.Net.Ui
         private EventHandler<GridRowEventArgs> rowAddedHandlers;
         private EventHandler<GridRowAddingEventArgs> rowAddingHandlers;
         private EventHandler<GridRowEventArgs> rowRemovingHandlers;
-        /// <summary>
-        /// Backing field for the RowRemoved event, not a general row handler.
-        /// </summary>
-        private EventHandler<GridRowEventArgs> gridRowHandler;
+        private EventHandler<GridRowEventArgs> rowRemovedHandlers;
         private EventHandler<GridRowEventArgs> rowMovedHandlers;
         private EventHandler<EventArgs> renderChangedHandler;
         private EventHandler<GridRowUpdateEventArgs> rowUpdatedHandlers;
@@ -252,15 +249,11 @@ namespace Cysavan.Net.Ui
             }
         }
 
-        /// <summary>
-        /// Raised through gridRowHandler, which is the backing field of the RowRemoved event
-        /// despite its name.
-        /// </summary>
         protected virtual void OnRowRemoved(Row row)
         {
-            if (gridRowHandler != null)
+            if (rowRemovedHandlers != null)
             {
-                gridRowHandler(this, new GridRowEventArgs(this, row));
+                rowRemovedHandlers(this, new GridRowEventArgs(this, row));
             }
         }
 
@@ -622,9 +615,9 @@ namespace Cysavan.Net.Ui
         public event EventHandler<GridRowEventArgs> RowRemoved
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { gridRowHandler += value; }
+            add { rowRemovedHandlers += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { gridRowHandler -= value; }
+            remove { rowRemovedHandlers -= value; }
         }
         public event EventHandler<GridRowEventArgs> RowMoved
         {
