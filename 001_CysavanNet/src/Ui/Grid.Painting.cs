@@ -195,10 +195,10 @@ namespace Cysavan.Net.Ui
 
             if (!args.Handled)
             {
-                Editors.UITypeEditorEx pcp = args.Cell.Editor as Editors.UITypeEditorEx;
+                Editors.UITypeEditorEx editor = args.Cell.Editor as Editors.UITypeEditorEx;
 
-                if (pcp != null && pcp.GetPaintCellSupported())
-                    pcp.PaintCell(args);
+                if (editor != null && editor.GetPaintCellSupported())
+                    editor.PaintCell(args);
             }
 
             if (!args.Handled)
@@ -254,14 +254,14 @@ namespace Cysavan.Net.Ui
                             }
                         if (pt.Y >= 0 && pt.Y < (header.GroupingEnabled ? header.GroupPanelHeight : 0))
                         {
-                            foreach (Column sc in header)
+                            foreach (Column column in header)
                             {
-                                Rectangle r = Helper.GetGroupedColumnBounds(this, sc, null);
+                                Rectangle r = Helper.GetGroupedColumnBounds(this, column, null);
                                 if (r.Contains(pt))
                                 {
-                                    if (sc.Resizable && r.Right - pt.X <= 4)
+                                    if (column.Resizable && r.Right - pt.X <= 4)
                                         return HitTestInfo.ColumnSeparator;
-                                    else if (Helper.CanShowColumnFilter(sc) && r.Right - pt.X <= 12)
+                                    else if (Helper.CanShowColumnFilter(column) && r.Right - pt.X <= 12)
                                         return HitTestInfo.ColumnFilterIcon;
                                     return HitTestInfo.GroupedColumn;
                                 }
@@ -292,21 +292,21 @@ namespace Cysavan.Net.Ui
                             else
                             {
                                 int top = row.Parent.Bounds.Bottom;
-                                Row prev;
+                                Row firstVisible;
                                 Rectangle parentBounds = row.Parent.Bounds;
                                 if (parentBounds.Height == 0 &&
-                                    (prev = Rows.PrivateContext.Layout.FirstVisibleIndex >= 0 && Rows.PrivateContext.Layout.FirstVisibleIndex < Rows.Count ? Rows[Rows.PrivateContext.Layout.FirstVisibleIndex] : null) != null)
-                                    top = Math.Max(top, prev.Bounds.Top - headerPanel.Height);
+                                    (firstVisible = Rows.PrivateContext.Layout.FirstVisibleIndex >= 0 && Rows.PrivateContext.Layout.FirstVisibleIndex < Rows.Count ? Rows[Rows.PrivateContext.Layout.FirstVisibleIndex] : null) != null)
+                                    top = Math.Max(top, firstVisible.Bounds.Top - headerPanel.Height);
                                 if (pt.Y >= top && pt.Y < top + (headerPanel.GroupingEnabled ? headerPanel.GroupPanelHeight : 0))
                                 {
-                                    foreach (Column sc in headerPanel)
+                                    foreach (Column column in headerPanel)
                                     {
-                                        Rectangle r = Helper.GetGroupedColumnBounds(this, sc, group);
+                                        Rectangle r = Helper.GetGroupedColumnBounds(this, column, group);
                                         if (r.Contains(pt))
                                         {
-                                            if (sc.Resizable && r.Right - pt.X <= 4)
+                                            if (column.Resizable && r.Right - pt.X <= 4)
                                                 return HitTestInfo.ColumnSeparator;
-                                            else if (Helper.CanShowColumnFilter(sc) && r.Right - pt.X <= 12)
+                                            else if (Helper.CanShowColumnFilter(column) && r.Right - pt.X <= 12)
                                                 return HitTestInfo.ColumnFilterIcon;
                                             else
                                                 return HitTestInfo.GroupedColumn;
@@ -337,8 +337,8 @@ namespace Cysavan.Net.Ui
                     {
                         if (pt.X >= 0 && pt.X < selectorWidth)
                         {
-                            Rectangle rb = row.Bounds;
-                            if (this.RowSelector.Resizable && pt.Y >= rb.Bottom - 4 && pt.Y < rb.Bottom)
+                            Rectangle rowBounds = row.Bounds;
+                            if (this.RowSelector.Resizable && pt.Y >= rowBounds.Bottom - 4 && pt.Y < rowBounds.Bottom)
                                 return HitTestInfo.RowSeparator;
                             return HitTestInfo.RowSelector;
                         }
@@ -354,18 +354,18 @@ namespace Cysavan.Net.Ui
                         if (row.node.IsGroup)
                             return HitTestInfo.GroupRow;
 
-                        Header cells = row.Header;
-                        if (cells != null)
+                        Header rowHeader = row.Header;
+                        if (rowHeader != null)
                         {
                             int x;
-                            Column col = this.HitTests.ColumnTest(cells, pt, out x);
+                            Column col = this.HitTests.ColumnTest(rowHeader, pt, out x);
                             if (col != null)
                             {
                                 if (col.Resizable && x <= col.Width && col.Width - x < 4)
                                     return HitTestInfo.CellVerticalSeparator;
 
-                                Rectangle r1 = row.Bounds;
-                                if (this.RowSelector.Resizable && pt.Y >= r1.Bottom - 4 && pt.Y < r1.Bottom)
+                                Rectangle rowBounds = row.Bounds;
+                                if (this.RowSelector.Resizable && pt.Y >= rowBounds.Bottom - 4 && pt.Y < rowBounds.Bottom)
                                     return HitTestInfo.CellHorizontalSeparator;
                                 return HitTestInfo.Cell;
                             }
