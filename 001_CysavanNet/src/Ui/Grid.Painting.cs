@@ -245,9 +245,9 @@ namespace Cysavan.Net.Ui
                             if (!header.GroupingEnabled || pt.Y >= header.GroupPanelHeight)
                             {
                                 Header.Impl.XVector xv = header.impl.GetVisibleXVector(col);
-                                if (col.Resizable && pt.X - indent >= xv.X + xv.Width - 4)
+                                if (col.Resizable && pt.X - indent >= xv.X + xv.Width - Impl.separatorWidth)
                                     return HitTestInfo.ColumnSeparator;
-                                else if (Helper.CanShowColumnFilter(col) && pt.X - indent >= xv.X + xv.Width - 12)
+                                else if (Helper.CanShowColumnFilter(col) && pt.X - indent >= xv.X + xv.Width - Impl.columnFilterIconWidth)
                                     return HitTestInfo.ColumnFilterIcon;
                                 else
                                     return HitTestInfo.Column;
@@ -259,9 +259,9 @@ namespace Cysavan.Net.Ui
                                 Rectangle r = Helper.GetGroupedColumnBounds(this, column, null);
                                 if (r.Contains(pt))
                                 {
-                                    if (column.Resizable && r.Right - pt.X <= 4)
+                                    if (column.Resizable && r.Right - pt.X <= Impl.separatorWidth)
                                         return HitTestInfo.ColumnSeparator;
-                                    else if (Helper.CanShowColumnFilter(column) && r.Right - pt.X <= 12)
+                                    else if (Helper.CanShowColumnFilter(column) && r.Right - pt.X <= Impl.columnFilterIconWidth)
                                         return HitTestInfo.ColumnFilterIcon;
                                     return HitTestInfo.GroupedColumn;
                                 }
@@ -304,9 +304,9 @@ namespace Cysavan.Net.Ui
                                         Rectangle r = Helper.GetGroupedColumnBounds(this, column, group);
                                         if (r.Contains(pt))
                                         {
-                                            if (column.Resizable && r.Right - pt.X <= 4)
+                                            if (column.Resizable && r.Right - pt.X <= Impl.separatorWidth)
                                                 return HitTestInfo.ColumnSeparator;
-                                            else if (Helper.CanShowColumnFilter(column) && r.Right - pt.X <= 12)
+                                            else if (Helper.CanShowColumnFilter(column) && r.Right - pt.X <= Impl.columnFilterIconWidth)
                                                 return HitTestInfo.ColumnFilterIcon;
                                             else
                                                 return HitTestInfo.GroupedColumn;
@@ -322,9 +322,9 @@ namespace Cysavan.Net.Ui
                                     {
                                         Header.Impl.XVector xv = headerPanel.impl.GetVisibleXVector(col);
 
-                                        if (col.Resizable && pt.X - indent >= xv.X + xv.Width - 4)
+                                        if (col.Resizable && pt.X - indent >= xv.X + xv.Width - Impl.separatorWidth)
                                             return HitTestInfo.ColumnSeparator;
-                                        else if (Helper.CanShowColumnFilter(col) && pt.X - indent >= xv.X + xv.Width - 12)
+                                        else if (Helper.CanShowColumnFilter(col) && pt.X - indent >= xv.X + xv.Width - Impl.columnFilterIconWidth)
                                             return HitTestInfo.ColumnFilterIcon;
                                         else return HitTestInfo.Column;
                                     }
@@ -338,7 +338,7 @@ namespace Cysavan.Net.Ui
                         if (pt.X >= 0 && pt.X < selectorWidth)
                         {
                             Rectangle rowBounds = row.Bounds;
-                            if (this.RowSelector.Resizable && pt.Y >= rowBounds.Bottom - 4 && pt.Y < rowBounds.Bottom)
+                            if (this.RowSelector.Resizable && pt.Y >= rowBounds.Bottom - Impl.separatorWidth && pt.Y < rowBounds.Bottom)
                                 return HitTestInfo.RowSeparator;
                             return HitTestInfo.RowSelector;
                         }
@@ -361,11 +361,11 @@ namespace Cysavan.Net.Ui
                             Column col = this.HitTests.ColumnTest(rowHeader, pt, out x);
                             if (col != null)
                             {
-                                if (col.Resizable && x <= col.Width && col.Width - x < 4)
+                                if (col.Resizable && x <= col.Width && col.Width - x < Impl.separatorWidth)
                                     return HitTestInfo.CellVerticalSeparator;
 
                                 Rectangle rowBounds = row.Bounds;
-                                if (this.RowSelector.Resizable && pt.Y >= rowBounds.Bottom - 4 && pt.Y < rowBounds.Bottom)
+                                if (this.RowSelector.Resizable && pt.Y >= rowBounds.Bottom - Impl.separatorWidth && pt.Y < rowBounds.Bottom)
                                     return HitTestInfo.CellHorizontalSeparator;
                                 return HitTestInfo.Cell;
                             }
