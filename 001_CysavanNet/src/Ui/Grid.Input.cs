@@ -37,14 +37,14 @@ namespace Cysavan.Net.Ui
 				case Keys.Down:
 				case Keys.Space:
 				case Keys.Return:
-				case Keys.Shift | Keys.Space | Keys.Back:
-				case Keys.Shift | Keys.Space | Keys.LButton:
-				case Keys.Shift | Keys.Space | Keys.LButton | Keys.RButton:
-				case Keys.Shift | Keys.Space | Keys.LButton | Keys.RButton | Keys.MButton:
-				case Keys.Shift | Keys.Space | Keys.RButton:
-				case Keys.Shift | Keys.Space | Keys.RButton | Keys.MButton:
-				case Keys.Shift | Keys.Space | Keys.MButton:
-				case Keys.Shift | Keys.Space | Keys.LButton | Keys.MButton:
+				case Keys.Shift | Keys.Down:
+				case Keys.Shift | Keys.Prior:
+				case Keys.Shift | Keys.End:
+				case Keys.Shift | Keys.Right:
+				case Keys.Shift | Keys.Next:
+				case Keys.Shift | Keys.Up:
+				case Keys.Shift | Keys.Home:
+				case Keys.Shift | Keys.Left:
 				case Keys.Escape:
 				case Keys.A:
 				case Keys.Control | Keys.Up:
@@ -68,12 +68,12 @@ namespace Cysavan.Net.Ui
 				bool control = (H.GetKeyState((int)Keys.ControlKey) & 0x8000) != 0;
 				if (control)
 				{
-					int _d = SystemInformation.MouseWheelScrollLines * (e.Delta / 120);
-					if (_d < 0)
+					int delta = SystemInformation.MouseWheelScrollLines * (e.Delta / 120);
+					if (delta < 0)
 					{
 						Navigation.Down();
 					}
-					else if (_d > 0)
+					else if (delta > 0)
 					{
 						Navigation.Up();
 					}
@@ -129,7 +129,7 @@ namespace Cysavan.Net.Ui
 			switch (e.KeyCode)
 			{
 				case Keys.Down:
-				case Keys.Shift | Keys.Space | Keys.Back:
+				case Keys.Shift | Keys.Down:
 					if (!e.Control)
 					{
 						Row current = FocusedRow;
@@ -142,7 +142,7 @@ namespace Cysavan.Net.Ui
 					}
 					break;
 				case Keys.Up:
-				case Keys.Space | Keys.Shift | Keys.MButton | Keys.RButton:
+				case Keys.Shift | Keys.Up:
 					if (!e.Control)
 					{
 						Row current = FocusedRow;
@@ -155,7 +155,7 @@ namespace Cysavan.Net.Ui
 					}
 					break;
 				case Keys.Next:
-				case Keys.Space | Keys.Shift | Keys.RButton:
+				case Keys.Shift | Keys.Next:
 					if (!e.Control)
 					{
 						Row current = FocusedRow;
@@ -168,7 +168,7 @@ namespace Cysavan.Net.Ui
 					}
 					break;
 				case Keys.Prior:
-				case Keys.Shift | Keys.Space | Keys.LButton:
+				case Keys.Shift | Keys.Prior:
 					if (!e.Control)
 					{
 						Row current = FocusedRow;
@@ -181,7 +181,7 @@ namespace Cysavan.Net.Ui
 					}
 					break;
 				case Keys.Home:
-				case Keys.Space | Keys.Shift | Keys.MButton:
+				case Keys.Shift | Keys.Home:
 					if (!e.Control)
 					{
 						Row current = FocusedRow;
@@ -194,7 +194,7 @@ namespace Cysavan.Net.Ui
 					}
 					break;
 				case Keys.End:
-				case Keys.Shift | Keys.Space | Keys.LButton | Keys.RButton:
+				case Keys.Shift | Keys.End:
 					if (!e.Control)
 					{
 						Row current = FocusedRow;
@@ -207,7 +207,7 @@ namespace Cysavan.Net.Ui
 					}
 					break;
 				case Keys.Right:
-				case Keys.Shift | Keys.Space | Keys.LButton | Keys.RButton | Keys.MButton:
+				case Keys.Shift | Keys.Right:
 					if (!e.Control)
 					{
 						Row current = FocusedRow;
@@ -220,7 +220,7 @@ namespace Cysavan.Net.Ui
 					}
 					break;
 				case Keys.Left:
-				case Keys.Shift | Keys.Space | Keys.LButton | Keys.MButton:
+				case Keys.Shift | Keys.Left:
 					if (!e.Control)
 					{
 						Row current = FocusedRow;
@@ -340,7 +340,7 @@ namespace Cysavan.Net.Ui
 		{
 			return
 				!Object.Equals(ExpansionButtonBehaviour.HideWhenNoChildren, Hierarchy.ButtonBehaviour) ||
-				!Object.Equals((Int32)11, Hierarchy.ButtonWidth) ||
+				!Object.Equals(11, Hierarchy.ButtonWidth) ||
 				!Hierarchy.EnableHierarchicalLines ||
 				!Hierarchy.EnableHierarchicalFields ||
 				!Object.Equals(Color.Black, Hierarchy.HierarchicalLinesColor);
@@ -493,7 +493,7 @@ namespace Cysavan.Net.Ui
 					Grid.Impl.DragAllowedEffects = e.AllowedEffects;
 
 					impl.ExpandAndScrollTimer = new System.Windows.Forms.Timer(); ;
-					impl.ExpandAndScrollTimer.Interval = 50;
+					impl.ExpandAndScrollTimer.Interval = Grid.Impl.ExpandAndScrollTimerInterval;
 					impl.ExpandAndScrollTimer.Tick += impl.OnExpandAndScrollTimerTick;
 					impl.ExpandAndScrollTimer.Start();
 
@@ -508,8 +508,7 @@ namespace Cysavan.Net.Ui
 					impl.ExpandAndScrollTimer = null;
 
 					Grid.Impl.LastTargedGrid = null;
-					DragContentEndEventArgs e1 = new DragContentEndEventArgs(this, res);
-					OnDragEnd(e1);
+					OnDragEnd(new DragContentEndEventArgs(this, res));
 					impl.DisposePositionIndicator();
 				}
 				finally
@@ -952,19 +951,19 @@ namespace Cysavan.Net.Ui
 			_lastMouseMove = Point.Empty;
 			if (!IsDisposed)
 			{
-				Point clien = PointToClient(Cursor.Position);
-				bool hited = HitTest(clien) == HitTestInfo.Cell;
-				Cell cell = HitTests.CellTest(clien);
+				Point client = PointToClient(Cursor.Position);
+				bool cellHit = HitTest(client) == HitTestInfo.Cell;
+				Cell cell = HitTests.CellTest(client);
 				if (cell != null)
 				{
-					if (hited)
+					if (cellHit)
 						impl.FireCellClicking(cell);
 				}
 				impl.MouseManager.DoMouseDown(e);
 				base.OnMouseDown(e);
 				if (cell != null)
 				{
-					if (hited)
+					if (cellHit)
 						impl.FireCellClicked(cell);
 
 				}
