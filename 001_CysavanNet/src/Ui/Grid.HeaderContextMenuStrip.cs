@@ -17,8 +17,8 @@ namespace Cysavan.Net.Ui
 
             public void Configure(Header header, Point location)
             {
-                int columnIndexContext;
-                Column col = header.Grid.HitTests.ColumnTest(header, location, out columnIndexContext);
+                int columnIndex;
+                Column col = header.Grid.HitTests.ColumnTest(header, location, out columnIndex);
                 
                 Items.Clear(); 
                 

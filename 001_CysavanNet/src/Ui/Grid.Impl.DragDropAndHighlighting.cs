@@ -98,7 +98,7 @@ namespace Cysavan.Net.Ui
 
             public Boolean CanPreDrop(HitTestInfo hitInfo)
             {
-                Boolean canDroped = false;
+                Boolean canDrop = false;
                 switch (hitInfo)
                 {
                 case HitTestInfo.Cell:
@@ -110,10 +110,10 @@ namespace Cysavan.Net.Ui
                 case HitTestInfo.EmptyBottom:
                 case HitTestInfo.CellVerticalSeparator:
                 case HitTestInfo.CellHorizontalSeparator:
-                    canDroped = true;
+                    canDrop = true;
                     break;
                 }
-                return canDroped;
+                return canDrop;
             }
 
             public DragDropEffects PostDropEffect(Row target, DropRowPosition position, IEnumerable content, DragDropEffects effect)
@@ -283,9 +283,9 @@ namespace Cysavan.Net.Ui
 
             internal void OnExpandAndScrollTimerTick(Object sender, EventArgs e)
             {
-                Point cPt = Cursor.Position;
+                Point cursorPosition = Cursor.Position;
 
-                if (Object.Equals(cPt, this._lastExpandAndScrollTimerPosition))
+                if (Object.Equals(cursorPosition, this._lastExpandAndScrollTimerPosition))
                 {
                     if (this._lastExpandAndScrollTime.HasValue)
                     {
@@ -294,7 +294,7 @@ namespace Cysavan.Net.Ui
 
                         if (Impl.LastTargedGrid != null && !Impl.LastTargedGrid.IsDisposed)
                         {
-                            System.Drawing.Point gridPoint = Impl.LastTargedGrid.PointToClient(cPt);
+                            System.Drawing.Point gridPoint = Impl.LastTargedGrid.PointToClient(cursorPosition);
                             if (Impl.LastTargedGrid.ClientRectangle.Contains(gridPoint))
                             {
                                 if (elapsedMs > Impl.ExpandMinInterval)
@@ -360,7 +360,7 @@ namespace Cysavan.Net.Ui
                     _scrollCoefficient = 1;
                     this._lastExpandAndScrollTime = null;
                 }
-                this._lastExpandAndScrollTimerPosition = cPt;
+                this._lastExpandAndScrollTimerPosition = cursorPosition;
             }
 
             internal Color GetHighlightColor(Int64 key)
@@ -735,12 +735,12 @@ namespace Cysavan.Net.Ui
 
             internal void PaintHeader(Rectangle bounds, Rectangle clipBounds, Header header, Row parentRow, Graphics graphics)
             {
-                PaintPart paintAll = PaintPart.All;
+                PaintPart partToPaint = PaintPart.All;
                 if (header.impl.Filter == null || header.impl.FilterEditing)
                 {
-                    paintAll &= ~PaintPart.Filter;
+                    partToPaint &= ~PaintPart.Filter;
                 }
-                PaintHeaderEventArgs e = new PaintHeaderEventArgs(this.grid, header, parentRow, bounds, clipBounds, graphics, this.grid.impl.Render, paintAll);
+                PaintHeaderEventArgs e = new PaintHeaderEventArgs(this.grid, header, parentRow, bounds, clipBounds, graphics, this.grid.impl.Render, partToPaint);
                 if (this.grid.paintHeaderHandler != null)
                 {
                     this.grid.paintHeaderHandler(this.grid, e);

@@ -286,7 +286,7 @@ namespace Cysavan.Net.Ui
             public Impl(Grid grid)
             {
                 this.grid = grid;
-                System.Threading.ThreadPool.QueueUserWorkItem(p => { var d = EditorProvider.SystemEditors; });
+                System.Threading.ThreadPool.QueueUserWorkItem(p => { var editors = EditorProvider.SystemEditors; });
 
                 #region appearance settings
 
@@ -654,9 +654,9 @@ namespace Cysavan.Net.Ui
 
             public void DoDragDrop()
             {
-                List<Row> drcontent = new List<Row>(grid.Selection);
+                List<Row> dragContent = new List<Row>(grid.Selection);
                 if (!grid.Selection.Sorted)
-                    drcontent.Sort((r1, r2) =>
+                    dragContent.Sort((r1, r2) =>
                                        {
                                            int i1 = r1.VisibleIndex;
                                            int i2 = r2.VisibleIndex;
@@ -664,7 +664,7 @@ namespace Cysavan.Net.Ui
                                                return i1 < i2 ? -1 : 1;
                                            return 0;
                                        });
-                DragContentBeginEventArgs e = new DragContentBeginEventArgs(grid, drcontent);
+                DragContentBeginEventArgs e = new DragContentBeginEventArgs(grid, dragContent);
                 grid.OnDragBegin(e);
             }
 
