@@ -512,7 +512,7 @@ namespace Cysavan.Net.Ui
 
             internal UITypeEditor FireCellEditor(Cell cell, UITypeEditor editor, ref bool editable)
             {
-                return editor = grid.OnCellEditor(cell, editor, ref editable);
+                return grid.OnCellEditor(cell, editor, ref editable);
             }
 
             internal void FireHeaderAdded(Header header)
