@@ -128,7 +128,7 @@ namespace Cysavan.Net.Ui
                 }
             }
 
-            #endregion necessary stuff
+            #endregion
             private sealed class ToolStripColumn : ToolStripMenuItem
             {
                 private readonly Column _column;

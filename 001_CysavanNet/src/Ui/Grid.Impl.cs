@@ -46,7 +46,7 @@ namespace Cysavan.Net.Ui
             internal const int separatorWidth = 4;
             internal const int columnFilterIconWidth = 12;
 
-            #region drap&drop
+            #region theme
 
             private Theme _theme;
 
@@ -636,7 +636,7 @@ namespace Cysavan.Net.Ui
             }
             #endregion
 
-            #region internal hit tests
+            #region row selector notification
 
             internal void FireAppearanceRowSelectorChanged()
             {
