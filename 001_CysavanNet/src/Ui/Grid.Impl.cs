@@ -46,7 +46,7 @@ namespace Cysavan.Net.Ui
             internal const int separatorWidth = 4;
             internal const int columnFilterIconWidth = 12;
 
-            #region drap&drop
+            #region theme
 
             private Theme _theme;
 
@@ -286,7 +286,7 @@ namespace Cysavan.Net.Ui
             public Impl(Grid grid)
             {
                 this.grid = grid;
-                System.Threading.ThreadPool.QueueUserWorkItem(p => { var d = EditorProvider.SystemEditors; });
+                System.Threading.ThreadPool.QueueUserWorkItem(p => { var editors = EditorProvider.SystemEditors; });
 
                 #region appearance settings
 
@@ -512,7 +512,7 @@ namespace Cysavan.Net.Ui
 
             internal UITypeEditor FireCellEditor(Cell cell, UITypeEditor editor, ref bool editable)
             {
-                return editor = grid.OnCellEditor(cell, editor, ref editable);
+                return grid.OnCellEditor(cell, editor, ref editable);
             }
 
             internal void FireHeaderAdded(Header header)
@@ -636,7 +636,7 @@ namespace Cysavan.Net.Ui
             }
             #endregion
 
-            #region internal hit tests
+            #region row selector notification
 
             internal void FireAppearanceRowSelectorChanged()
             {
@@ -654,9 +654,9 @@ namespace Cysavan.Net.Ui
 
             public void DoDragDrop()
             {
-                List<Row> drcontent = new List<Row>(grid.Selection);
+                List<Row> dragContent = new List<Row>(grid.Selection);
                 if (!grid.Selection.Sorted)
-                    drcontent.Sort((r1, r2) =>
+                    dragContent.Sort((r1, r2) =>
                                        {
                                            int i1 = r1.VisibleIndex;
                                            int i2 = r2.VisibleIndex;
@@ -664,7 +664,7 @@ namespace Cysavan.Net.Ui
                                                return i1 < i2 ? -1 : 1;
                                            return 0;
                                        });
-                DragContentBeginEventArgs e = new DragContentBeginEventArgs(grid, drcontent);
+                DragContentBeginEventArgs e = new DragContentBeginEventArgs(grid, dragContent);
                 grid.OnDragBegin(e);
             }
 
