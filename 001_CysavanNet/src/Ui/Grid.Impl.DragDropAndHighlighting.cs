@@ -261,7 +261,7 @@ namespace Cysavan.Net.Ui
                                     imageGraphics.DrawLine(penHierarchical1, new Point(hierarchicalRect.X + 4, hierarchicalRect.Y + 2), new Point(hierarchicalRect.X + 4, hierarchicalRect.Y + 6));
                                     imageGraphics.FillRectangle(gradient, horizontalLine);
                                     imageGraphics.FillRectangle(gradient, verticalLine);
-                                    imageGraphics.DrawLine(penHierarchical2, new Point(hierarchicalRect.X + 8, hierarchicalRect.Y + 9), new Point(hierarchicalRect.X + 12, hierarchicalRect.Y + 9));
+                                    imageGraphics.DrawLine(penHierarchical2, new Point(hierarchicalRect.X + 8, hierarchicalRect.Y + 9), new Point(hierarchicalRect.X + columnFilterIconWidth, hierarchicalRect.Y + 9));
                                     imageGraphics.DrawLine(penHierarchical2, new Point(hierarchicalRect.X + 10, hierarchicalRect.Y + 7), new Point(hierarchicalRect.X + 10, hierarchicalRect.Y + 11));
                                 }
                             }
