@@ -100,7 +100,7 @@ namespace Cysavan.Net.Ui
 			}
 			#endregion Interface ISupportInitialize
 
-			#region Interface IExplorerContention
+			#region Data source
 			public void SetDataSource(object dataSource, string dataMember, bool design)
 			{
 				// At design time only the columns are regenerated and the source is stored. No
@@ -147,7 +147,7 @@ namespace Cysavan.Net.Ui
 					_dataMember = dataMember;
 				}
 			}
-			#endregion Interface IExplorerContention
+			#endregion Data source
 			#endregion Public
 
 			#region Internal
@@ -670,7 +670,7 @@ namespace Cysavan.Net.Ui
 						UpdateSelection(node);
 				}
 			}
-			#endregion Selector
+			#endregion Selection
 
 			#endregion Selector
 
@@ -678,7 +678,7 @@ namespace Cysavan.Net.Ui
 			#endregion Methods
 
 			#region Properties
-			#region Interface IContainer
+			#region Add row and bound rows
 			internal BindingListAddHandler CurrentAddHandler
 			{
 				get { return _currentAddHandler; }
@@ -696,9 +696,9 @@ namespace Cysavan.Net.Ui
 						return _listHandlers[0].BoundRows;
 				}
 			}
-			#endregion Interface IContainer
+			#endregion Add row and bound rows
 
-			#region Interface IExplorerContention
+			#region Data binding
 			public object DataSource
 			{
 				get { return _dataSource; }
