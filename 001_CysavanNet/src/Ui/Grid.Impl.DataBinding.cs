@@ -439,10 +439,10 @@ namespace Cysavan.Net.Ui
 							// The first call, with a zero-size buffer, returns the byte size that
 							// is needed. If this does not fit the preallocated rgnData buffer, the
 							// code falls back to the single bounding update rectangle.
-							int data = SafeNativeMethods.GetRegionData(rgn, 0, 0);
-							if (data <= SafeNativeMethods.RegionData.GetSize())
+							int dataSize = SafeNativeMethods.GetRegionData(rgn, 0, 0);
+							if (dataSize <= SafeNativeMethods.RegionData.GetSize())
 							{
-								SafeNativeMethods.GetRegionData(rgn, data, ref rgnData);
+								SafeNativeMethods.GetRegionData(rgn, dataSize, ref rgnData);
 								int count = rgnData.rdh.nCount;
 								rects = new Rectangle[count];
 								for (int n = 0; n < count; n++)
@@ -773,7 +773,7 @@ namespace Cysavan.Net.Ui
 
 				private bool _adding;
 				private Node _addingNode;
-				private int _editedFilds;
+				private int _editedFields;
 				#endregion Fields
 
 				#region Construction
@@ -798,8 +798,8 @@ namespace Cysavan.Net.Ui
 				#region Properties
 				public int EditedFilds
 				{
-					get { return _editedFilds; }
-					set { _editedFilds = value; }
+					get { return _editedFields; }
+					set { _editedFields = value; }
 				}
 				#endregion Properties
 
@@ -820,7 +820,7 @@ namespace Cysavan.Net.Ui
 				{
 					// Resetting the edited-field count happens even when an add is already in
 					// progress.
-					_editedFilds = 0;
+					_editedFields = 0;
 					if (!_adding)
 					{
 						// Only one add may be pending across the grid. Another handler's pending
