@@ -530,9 +530,9 @@ namespace Cysavan.Net.Ui
 	                // correct indent if RowSelector is on
 	                if (grid.RowSelector.Visible && indentArea.X < grid.RowSelector.Width)
 	                {
-	                    int indent1 = grid.RowSelector.Width - indentArea.X;
-	                    indentArea.Width -= indent1;
-	                    indentArea.X += indent1;
+	                    int rowSelectorOverlap = grid.RowSelector.Width - indentArea.X;
+	                    indentArea.Width -= rowSelectorOverlap;
+	                    indentArea.X += rowSelectorOverlap;
 	                }
 	
 	
@@ -547,14 +547,14 @@ namespace Cysavan.Net.Ui
 	                }
 	
 	                // PaintColumnPanel background - DO NOT SIMPLIFY
-	                Appearance cpaintAppearance = e.Header.Appearance.ColumnPanel;
+	                Appearance columnPanelAppearance = e.Header.Appearance.ColumnPanel;
 	                if (_theme != null && false == grid.Appearance.ShouldSerializeColumnPanel() )
-	                    cpaintAppearance = _theme.Renderer.GridRenderer.Appearance.ColumnNormal;
+	                    columnPanelAppearance = _theme.Renderer.GridRenderer.Appearance.ColumnNormal;
 	                PaintColumnPanelEventArgs args = new PaintColumnPanelEventArgs(
 	                    grid,
 	                    e.Header,
 	                    e.ParentRow,
-	                    new ProxyAppearance( cpaintAppearance, null ),
+	                    new ProxyAppearance( columnPanelAppearance, null ),
 	                    indentArea,
 	                    columns,
 	                    emptySpace,
@@ -569,28 +569,28 @@ namespace Cysavan.Net.Ui
 	
 	        internal Rectangle PaintHeaderWithRowSelector(Header header, Row parentRow, Rectangle bounds, Rectangle clipBounds, Graphics graphics)
 	        {
-	            Rectangle empty = bounds;
-	            empty.Width += empty.X;
-	            empty.X = 0;
-	            if (!empty.IntersectsWith(clipBounds))
+	            Rectangle withRowSelector = bounds;
+	            withRowSelector.Width += withRowSelector.X;
+	            withRowSelector.X = 0;
+	            if (!withRowSelector.IntersectsWith(clipBounds))
 	                return clipBounds;
 	
 	            Rectangle newbounds = bounds;
 	            newbounds.Height -= header.Spacing.Top + header.Spacing.Bottom;
 	
 	            GridRowSelector rowSelector = grid.RowSelector;
-	            int w = rowSelector.Visible ? rowSelector.Width : 0;
+	            int rowSelectorWidth = rowSelector.Visible ? rowSelector.Width : 0;
 	
 	
 	            if (header.Spacing.Top > 0)
 	            {
-	                Rectangle top = new Rectangle(Math.Max(w, bounds.X), bounds.Y, bounds.Width, header.Spacing.Top);
+	                Rectangle top = new Rectangle(Math.Max(rowSelectorWidth, bounds.X), bounds.Y, bounds.Width, header.Spacing.Top);
 	                Rectangle clip = Rectangle.Intersect(top, clipBounds);
 	                if (clip.Height > 0 && clip.Width > 0)
 	                {
-	                    int x = w;
+	                    int x = rowSelectorWidth;
 	                    int y = bounds.Y;
-	                    int width = grid.ClientRectangle.Width - w;
+	                    int width = grid.ClientRectangle.Width - rowSelectorWidth;
 	                    int height = header.Spacing.Top;
 	                    PaintEmptySpace(new Rectangle(x, y, width, height), clip, graphics);
 	                }
@@ -608,15 +608,15 @@ namespace Cysavan.Net.Ui
 	
 	            if (header.Spacing.Bottom > 0)
 	            {
-	                Rectangle top = new Rectangle(Math.Max(w, bounds.X), newbounds.Bottom, bounds.Width, header.Spacing.Bottom);
-	                Rectangle clip = Rectangle.Intersect(top, clipBounds);
+	                Rectangle bottom = new Rectangle(Math.Max(rowSelectorWidth, bounds.X), newbounds.Bottom, bounds.Width, header.Spacing.Bottom);
+	                Rectangle clip = Rectangle.Intersect(bottom, clipBounds);
 	                if (clip.Height > 0 && clip.Width > 0)
 	                {
-	                    PaintEmptySpace(new Rectangle(w, newbounds.Bottom, grid.ClientRectangle.Width - w, header.Spacing.Bottom), top, graphics);
+	                    PaintEmptySpace(new Rectangle(rowSelectorWidth, newbounds.Bottom, grid.ClientRectangle.Width - rowSelectorWidth, header.Spacing.Bottom), bottom, graphics);
 	                }
 	
-	                newbounds.Y = top.Y;
-	                newbounds.Height = top.Height;
+	                newbounds.Y = bottom.Y;
+	                newbounds.Height = bottom.Height;
 	            }
 	
 	            clipBounds.Height -= newbounds.Bottom - clipBounds.Y;
@@ -641,27 +641,27 @@ namespace Cysavan.Net.Ui
 	                if ( ( visibleXVector = args.Header.impl.GetVisibleXVector( column ) ) != null &&
 	                    visibleXVector.Width > 0)
 	                {
-	                    Rectangle visibleBounds = args.Bounds;
+	                    Rectangle virtualBounds = args.Bounds;
 	
 	                    Header.Impl.XVector virtualXVector = args.Header.impl.GetVirtualXVector( column );
-	                    visibleBounds.X = virtualXVector.X;
-	                    visibleBounds.Width = virtualXVector.Width;
-	                    Rectangle virtualBounds = visibleBounds;
-	                    virtualBounds.X = visibleXVector.X;
-	                    virtualBounds.Width = visibleXVector.Width;
+	                    virtualBounds.X = virtualXVector.X;
+	                    virtualBounds.Width = virtualXVector.Width;
+	                    Rectangle visibleBounds = virtualBounds;
+	                    visibleBounds.X = visibleXVector.X;
+	                    visibleBounds.Width = visibleXVector.Width;
 	
-	                    virtualBounds.X = virtualBounds.X + args.Bounds.X;
 	                    visibleBounds.X = visibleBounds.X + args.Bounds.X;
+	                    virtualBounds.X = virtualBounds.X + args.Bounds.X;
 	
 	                    Rectangle clipBounds;
-	                    if ((clipBounds = Rectangle.Intersect(virtualBounds, args.ClipBounds)).Width > 0 &&
+	                    if ((clipBounds = Rectangle.Intersect(visibleBounds, args.ClipBounds)).Width > 0 &&
 	                        clipBounds.Height > 0)
 	                    {
 	                        PaintPart partToPaint = PaintPart.All;
 	                        partToPaint &= ~PaintPart.Borders;
 	
 	
-	                        Rectangle realClip = Rectangle.Intersect(virtualBounds, visibleBounds);
+	                        Rectangle realClip = Rectangle.Intersect(visibleBounds, virtualBounds);
 	
 	                        Appearance captionAppearance = column.Appearance.GetFinalCaptionAppearance();
 	
@@ -682,19 +682,19 @@ namespace Cysavan.Net.Ui
 	                            column.Name,
 	                            column.CaptionImage,
 	                            column.Appearance.CaptionFont,
-	                            visibleBounds,
 	                            virtualBounds,
+	                            visibleBounds,
 	                            realClip,
 	                            args.Graphics,
 	                            partToPaint,
 	                            args.Render);
 	
-						    if (visibleBounds.X < virtualBounds.X)
+						    if (virtualBounds.X < visibleBounds.X)
 							{
-								using(Region o = new Region(realClip))
+								using(Region clipRegion = new Region(realClip))
                                 {
                                     Region oldClip = args.Graphics.Clip;
-                                    args.Graphics.Clip = o;        
+                                    args.Graphics.Clip = clipRegion;        
                                     grid.OnPaintColumnCaption(captionArgs);
                                     args.Graphics.Clip = oldClip;
                                     oldClip.Dispose();
@@ -745,14 +745,14 @@ namespace Cysavan.Net.Ui
 	
 	        internal void PaintCells(PaintRowEventArgs args)
 	        {
-	            Header headerImpl = args.Row.Header;
+	            Header header = args.Row.Header;
 	
-	            if (headerImpl != null)
+	            if (header != null)
 	            {
-	                Header.Impl impl = headerImpl.impl;
+	                Header.Impl impl = header.impl;
 	                int visibleOffset = args.ClipBounds.X;
 	                int drawableOffset = Math.Max(visibleOffset, args.Bounds.X);
-	                for (Column column = impl.HitTest(drawableOffset - args.Bounds.X); column != null; column = headerImpl.VisibleColumns[column.VisibleIndex + 1])
+	                for (Column column = impl.HitTest(drawableOffset - args.Bounds.X); column != null; column = header.VisibleColumns[column.VisibleIndex + 1])
 	                {
 	
 	                    Cell cell = new Cell(args.Row, column);
@@ -770,15 +770,15 @@ namespace Cysavan.Net.Ui
 						
 	
 						
-	                        Rectangle newCellBounds = cell.VisibleBounds;
+	                        Rectangle visibleBounds = cell.VisibleBounds;
 	                        Rectangle virtualBounds = cell.VirtualBounds;
-	                        int cx = Math.Max(0, virtualBounds.X);
+	                        int virtualX = Math.Max(0, virtualBounds.X);
 	                        System.Drawing.Drawing2D.GraphicsState state = null;
-	                        if (cx < newCellBounds.X)
+	                        if (virtualX < visibleBounds.X)
 	                        {
-	                            Rectangle b = new Rectangle(cx, newCellBounds.Y, newCellBounds.X - cx, newCellBounds.Height);
+	                            Rectangle hiddenPart = new Rectangle(virtualX, visibleBounds.Y, visibleBounds.X - virtualX, visibleBounds.Height);
 	                            state = args.Graphics.Save();
-	                            args.Graphics.ExcludeClip(b);
+	                            args.Graphics.ExcludeClip(hiddenPart);
 	                        }
 
                             bool dropDownButtonVisible =
@@ -840,9 +840,9 @@ namespace Cysavan.Net.Ui
 	            }
 	
 	            // must process column == null => empty space
-	            Cell cell1 = new Cell( args.Row, null );
+	            Cell emptySpaceCell = new Cell( args.Row, null );
 	            {
-	                Rectangle b = cell1.VisibleBounds;
+	                Rectangle b = emptySpaceCell.VisibleBounds;
 	                Rectangle clip = b;
 	                clip.Intersect(args.ClipBounds);
 	                if (clip.Width > 0 && clip.Height > 0)
@@ -859,12 +859,12 @@ namespace Cysavan.Net.Ui
 	
 	                    PaintCellEventArgs cellArgs = new PaintCellEventArgs(
 	                                              grid,
-	                                              cell1,
-	                                              cell1.Text,
+	                                              emptySpaceCell,
+	                                              emptySpaceCell.Text,
 	                                              null,
 	                                              null,
 	                                              ContentAlignment.MiddleCenter,
-	                                              cell1.Image,
+	                                              emptySpaceCell.Image,
 	                                              null,
 	                                              new ProxyAppearance( appearance, null ),
 	                                              partToPaint,
@@ -872,7 +872,7 @@ namespace Cysavan.Net.Ui
 	                                              args.Render,
 	                                              args.Graphics,
 	                                              false,
-	                                              cell1.HighlightColor);
+	                                              emptySpaceCell.HighlightColor);
 	
 	
 	
@@ -1011,7 +1011,7 @@ namespace Cysavan.Net.Ui
 				if ( null != _theme && false == grid.RowSelector.ShouldSerializeAppearance() )
 					rowSelectorAppearance = _theme.Renderer.GridRenderer.Appearance.RowSelector;
 				
-				string textException = textBuilder.ToString();
+				string groupText = textBuilder.ToString();
 				
 	            PaintGroupRowEventArgs args = new PaintGroupRowEventArgs(
 	                grid,
@@ -1028,7 +1028,7 @@ namespace Cysavan.Net.Ui
 	                grid.Appearance.GroupRowsTextSettings,
 	                grid.Appearance.GroupRowsTextAlignment,
 	                null,
-					textException,
+					groupText,
 				false,
 				column,
 	                groupAccessor != null ? groupAccessor.GroupValue : null
@@ -1048,9 +1048,9 @@ namespace Cysavan.Net.Ui
 	                {
 	                    using (Brush brush = new SolidBrush(grid.Selection.LassoSelectionColor))
 	                    {
-	                        Rectangle p = lassoBounds;
-	                        p.Intersect(clipBounds);
-	                        graphics.FillRectangle(brush, p);
+	                        Rectangle visibleLasso = lassoBounds;
+	                        visibleLasso.Intersect(clipBounds);
+	                        graphics.FillRectangle(brush, visibleLasso);
 	                    }
 	                    using (Pen pen = new Pen(Color.FromArgb(255, grid.Selection.LassoSelectionColor)))
 	                        graphics.DrawRectangle(pen, lassoBounds);
