@@ -842,8 +842,7 @@ namespace Cysavan.Net.Ui
 	            // must process column == null => empty space
 	            Cell emptySpaceCell = new Cell( args.Row, null );
 	            {
-	                Rectangle b = emptySpaceCell.VisibleBounds;
-	                Rectangle clip = b;
+	                Rectangle clip = emptySpaceCell.VisibleBounds;
 	                clip.Intersect(args.ClipBounds);
 	                if (clip.Width > 0 && clip.Height > 0)
 	                {
