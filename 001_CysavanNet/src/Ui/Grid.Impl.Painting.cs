@@ -1090,7 +1090,7 @@ namespace Cysavan.Net.Ui
 					return _theme.Renderer.GridRenderer.Appearance.OddRow;
 	        }
 	
-	        #region ICancelableEditor Members
+	        #region Editing
 	
 	        public void StopEdit()
 	        {
