@@ -72,31 +72,31 @@ namespace Cysavan.Net.Diagnostics
 			grid.PaintHierarchy += new EventHandler<PaintHierarchyEventArgs>(		      
 			        delegate(object sender, PaintHierarchyEventArgs e)
 			        {
-			          bool flag = false;
+			          bool showButton = false;
 			          if ((e.Row != null) && (e.Row.Level == 0))
 			          {
 			            if ((e.Row != null) && (this.inspectingStyle == Diagnostics.InspectingStyle.Hierarchical))
 			            {
-			              LogMessage dataObject = e.Row.DataObject as LogMessage;
-			              if ((dataObject != null) && (dataObject.DataObject != null))
+			              LogMessage message = e.Row.DataObject as LogMessage;
+			              if ((message != null) && (message.DataObject != null))
 			              {
-			                flag = true;
+			                showButton = true;
 			              }
 			            }
 			          }
 			          else if (e.Row != null)
 			          {
-			            InspectedObject obj2 = (e.Row != null) ? (e.Row.DataAccessor as InspectedObject) : null;
-			            if ((obj2 != null) && obj2.CanNavigate)
+			            InspectedObject inspected = (e.Row != null) ? (e.Row.DataAccessor as InspectedObject) : null;
+			            if ((inspected != null) && inspected.CanNavigate)
 			            {
-			              flag = true;
+			              showButton = true;
 			            }
 			            else
 			            {
-			              flag = (e.Row != null) ? (e.Row.DataObject is InspectedCollection) : false;
+			              showButton = (e.Row != null) ? (e.Row.DataObject is InspectedCollection) : false;
 			            }
 			          }
-			          if (flag)
+			          if (showButton)
 			          {
 			            e.Parts |= PaintPart.ExpansionButton;
 			          }
@@ -111,8 +111,8 @@ namespace Cysavan.Net.Diagnostics
 		   				{
 					          if (((e.Cell != null) && (e.Cell.Row != null)) && ((e.Cell.Column != null) && (e.Cell.Column.Id == "view")))
 					          {
-					            object obj2 = e.Cell.Value;
-					            if (obj2 != null)
+					            object value = e.Cell.Value;
+					            if (value != null)
 					            {
 					              Rectangle visibleBounds = e.Cell.VisibleBounds;
 					              if ((visibleBounds.Height > 0) && (visibleBounds.Width > 0))
@@ -439,8 +439,8 @@ namespace Cysavan.Net.Diagnostics
 					{
 						foreach (IDataField field in accessor)
 						{
-							InspectedObject obj2 = new InspectedObject(field, null, null, null);
-							e.Row.Add(obj2);
+							InspectedObject child = new InspectedObject(field, null, null, null);
+							e.Row.Add(child);
 						}
 					}
 				}
@@ -470,8 +470,8 @@ namespace Cysavan.Net.Diagnostics
 					{
 						foreach (IDataField field in navigableAccessor)
 						{
-							InspectedObject obj2 = new InspectedObject(field, null, null, null);
-							e.Row.Add(obj2);
+							InspectedObject child = new InspectedObject(field, null, null, null);
+							e.Row.Add(child);
 						}
 					}
 				}
@@ -485,8 +485,8 @@ namespace Cysavan.Net.Diagnostics
 						{
 							foreach (IDataField field in collection.Accessor)
 							{
-								InspectedObject obj2 = new InspectedObject(field, null, null, null);
-								e.Row.Add(obj2);
+								InspectedObject child = new InspectedObject(field, null, null, null);
+								e.Row.Add(child);
 							}
 						}
 					}
@@ -529,12 +529,12 @@ namespace Cysavan.Net.Diagnostics
 					this.sortedRows.Add(item);
 					if (this.sortedRows.Count > this.maxRowCount)
 					{
-						long num = this.sortedRows.Count - this.maxRowCount;
-						for (int i = 0; i < num; i++)
+						long excess = this.sortedRows.Count - this.maxRowCount;
+						for (int i = 0; i < excess; i++)
 						{
 							this.sortedRows[i].Remove();
 						}
-						this.sortedRows.RemoveRange(0, (int)num);
+						this.sortedRows.RemoveRange(0, (int)excess);
 					}
 				}
 				if (this.cbToLast.Checked)
@@ -584,49 +584,49 @@ namespace Cysavan.Net.Diagnostics
 
 		private bool OnFilterRow(Row row)
 		{
-			bool flag = false;
+			bool hidden = false;
 			if (row.Level == 0)
 			{
 				switch ((Severity)row["severity"].Value)
 				{
 					case Diagnostics.Severity.Debug:
-						flag = !this.cbDebug.Checked;
+						hidden = !this.cbDebug.Checked;
 						break;
 	
 					case Diagnostics.Severity.Info:
-						flag = !this.cbInfo.Checked;
+						hidden = !this.cbInfo.Checked;
 						break;
 	
 					case Diagnostics.Severity.Warning:
-						flag = !this.cbWarning.Checked;
+						hidden = !this.cbWarning.Checked;
 						break;
 	
 					case Diagnostics.Severity.Error:
-						flag = !this.cbError.Checked;
+						hidden = !this.cbError.Checked;
 						break;
 	
 					case Diagnostics.Severity.Fatal:
-						flag = !this.cbFatal.Checked;
+						hidden = !this.cbFatal.Checked;
 						break;
 				}
-				if (!flag && (string.IsNullOrEmpty(this.tbFilter.Text) == false))
+				if (!hidden && (string.IsNullOrEmpty(this.tbFilter.Text) == false))
 				{
 					try
 					{
-						string str = (string)row["message"].Value;
-						flag = !Regex.IsMatch(str, @"^" + this.filterPattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+						string message = (string)row["message"].Value;
+						hidden = !Regex.IsMatch(message, @"^" + this.filterPattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
 					}
 					catch
 					{
-						flag = false;
+						hidden = false;
 					}
 				}
 			}
 			else
 			{
-				flag = this.inspectingStyle != InspectingStyle.Hierarchical;
+				hidden = this.inspectingStyle != InspectingStyle.Hierarchical;
 			}
-			return flag;
+			return hidden;
 		}
 
 		private void BuildSortedRows()
@@ -640,18 +640,18 @@ namespace Cysavan.Net.Diagnostics
 				}
 				this.sortedRows.Sort(delegate(Row x, Row y)
 				{
-					int num;
-					LogMessage dataObject = x.DataObject as LogMessage;
-					LogMessage message2 = y.DataObject as LogMessage;
-					if ((dataObject != null) && (message2 != null))
+					int order;
+					LogMessage xMessage = x.DataObject as LogMessage;
+					LogMessage yMessage = y.DataObject as LogMessage;
+					if ((xMessage != null) && (yMessage != null))
 					{
-						num = (dataObject.DateTime == message2.DateTime) ? 0 : ((dataObject.DateTime < message2.DateTime) ? -1 : 1);
+						order = (xMessage.DateTime == yMessage.DateTime) ? 0 : ((xMessage.DateTime < yMessage.DateTime) ? -1 : 1);
 					}
 					else
 					{
-						num = 0;
+						order = 0;
 					}
-					return num;
+					return order;
 				});
 			}
 		}
@@ -777,14 +777,14 @@ namespace Cysavan.Net.Diagnostics
 						this.BuildSortedRows();
 						if ((this.maxRowCount > 0L) && (this.maxRowCount < this.sortedRows.Count))
 						{
-							long num = this.sortedRows.Count - ((long)value);
-							if (num > 0L)
+							long excess = this.sortedRows.Count - ((long)value);
+							if (excess > 0L)
 							{
-								for (int i = 0; i < num; i++)
+								for (int i = 0; i < excess; i++)
 								{
 									this.sortedRows[i].Remove();
 								}
-								this.sortedRows.RemoveRange(0, (int)num);
+								this.sortedRows.RemoveRange(0, (int)excess);
 							}
 						}
 					}
