@@ -59,7 +59,7 @@ namespace Cysavan.Net.Diagnostics
 			this.grid.EditInPlace.Enabled = false;
 			Header header = new Header();
 			header.Add(new Column("date", "date", 70, new ContentAlignment?(ContentAlignment.MiddleCenter)));
-			header.Add(new Column("severity", "S", 0x23, new ContentAlignment?(ContentAlignment.MiddleCenter)));
+			header.Add(new Column("severity", "S", 35, new ContentAlignment?(ContentAlignment.MiddleCenter)));
 			header.Add(new Column("view", string.Empty, 20, new ContentAlignment?(ContentAlignment.MiddleCenter)));
 			header.Add(new Column("message", "message", 600, new ContentAlignment?(ContentAlignment.MiddleLeft)));
 			this.grid.Headers.Add(header);
@@ -111,8 +111,7 @@ namespace Cysavan.Net.Diagnostics
 		   				{
 					          if (((e.Cell != null) && (e.Cell.Row != null)) && ((e.Cell.Column != null) && (e.Cell.Column.Id == "view")))
 					          {
-					            object value = e.Cell.Value;
-					            if (value != null)
+					            if (e.Cell.Value != null)
 					            {
 					              Rectangle visibleBounds = e.Cell.VisibleBounds;
 					              if ((visibleBounds.Height > 0) && (visibleBounds.Width > 0))
@@ -130,7 +129,7 @@ namespace Cysavan.Net.Diagnostics
 		   grid.CellClicked += new EventHandler<GridCellEventArgs>(				
 					   delegate(object sender, GridCellEventArgs e)
 					   {
-					          if ((((e.Cell != null) && (e.Cell.Row != null)) && ((e.Cell.Column != null) && (e.Cell.Column.Id == "view"))) && (((object)e.Cell.Value) != null))
+					          if ((((e.Cell != null) && (e.Cell.Row != null)) && ((e.Cell.Column != null) && (e.Cell.Column.Id == "view"))) && (e.Cell.Value != null))
 					          {
 					            InspectorForm form = new InspectorForm();
 					            form.Inspect(e.Cell.Value);
@@ -439,8 +438,7 @@ namespace Cysavan.Net.Diagnostics
 					{
 						foreach (IDataField field in accessor)
 						{
-							InspectedObject child = new InspectedObject(field, null, null, null);
-							e.Row.Add(child);
+							e.Row.Add(new InspectedObject(field, null, null, null));
 						}
 					}
 				}
@@ -470,8 +468,7 @@ namespace Cysavan.Net.Diagnostics
 					{
 						foreach (IDataField field in navigableAccessor)
 						{
-							InspectedObject child = new InspectedObject(field, null, null, null);
-							e.Row.Add(child);
+							e.Row.Add(new InspectedObject(field, null, null, null));
 						}
 					}
 				}
@@ -485,8 +482,7 @@ namespace Cysavan.Net.Diagnostics
 						{
 							foreach (IDataField field in collection.Accessor)
 							{
-								InspectedObject child = new InspectedObject(field, null, null, null);
-								e.Row.Add(child);
+								e.Row.Add(new InspectedObject(field, null, null, null));
 							}
 						}
 					}
@@ -664,9 +660,9 @@ namespace Cysavan.Net.Diagnostics
 			header.Add(new Column("value", "value", 150, ContentAlignment.MiddleCenter));
 			header.Add(new Column("type", "type", 150, ContentAlignment.MiddleCenter));
 			header["name"].SortDirection = SortDirection.Ascending;
-			header["name"].Appearance.CellTextAlignment = new ContentAlignment?(ContentAlignment.MiddleLeft);
-			header["value"].Appearance.CellTextAlignment = new ContentAlignment?(ContentAlignment.MiddleLeft);
-			header["type"].Appearance.CellTextAlignment = new ContentAlignment?(ContentAlignment.MiddleLeft);
+			header["name"].Appearance.CellTextAlignment = ContentAlignment.MiddleLeft;
+			header["value"].Appearance.CellTextAlignment = ContentAlignment.MiddleLeft;
+			header["type"].Appearance.CellTextAlignment = ContentAlignment.MiddleLeft;
 			header["value"].Sortable = false;
 			header["value"].Editable = true;
 			header.Appearance.EvenRows = new Cysavan.Net.Ui.Appearance(Color.Black, Color.AliceBlue, true, Color.FromArgb(0xd6, 0xea, 0xfe), GradientDirection.Horizontal);
@@ -777,7 +773,7 @@ namespace Cysavan.Net.Diagnostics
 						this.BuildSortedRows();
 						if ((this.maxRowCount > 0L) && (this.maxRowCount < this.sortedRows.Count))
 						{
-							long excess = this.sortedRows.Count - ((long)value);
+							long excess = this.sortedRows.Count - value;
 							if (excess > 0L)
 							{
 								for (int i = 0; i < excess; i++)
