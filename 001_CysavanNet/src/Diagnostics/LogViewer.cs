@@ -43,7 +43,7 @@ namespace Cysavan.Net.Diagnostics
 		private List<Row> sortedRows;
 		private CheckBox cbToLast;
 		private Button btnSave;
-        private readonly System.Windows.Forms.ToolTip toolTip1;
+        private readonly System.Windows.Forms.ToolTip toolbarToolTip;
 
 		// Methods
 		public LogViewer()
@@ -231,18 +231,18 @@ namespace Cysavan.Net.Diagnostics
 			this.tooltip.Popup += new EventHandler<Cysavan.Net.Ui.ToolTip.TooltipPopupEventArgs>(this.OnTooltipPopup);
 			this.InspectingStyle = InspectingStyle.Hierarchical;
 			this.DisplayInspector = false;
-			toolTip1 = new System.Windows.Forms.ToolTip(this.components);
-			toolTip1.IsBalloon = true;
-            toolTip1.AutoPopDelay = 10000;
-			toolTip1.SetToolTip(btnSave, "Сохранить все отфильтрованные данные в файл");
+			toolbarToolTip = new System.Windows.Forms.ToolTip(this.components);
+			toolbarToolTip.IsBalloon = true;
+            toolbarToolTip.AutoPopDelay = 10000;
+			toolbarToolTip.SetToolTip(btnSave, "Сохранить все отфильтрованные данные в файл");
 			
-			toolTip1.SetToolTip(cbToLast, "Период обновления списка сообщений = 5 секунд.");
-			toolTip1.SetToolTip(cbInfo, "Показать/скрыть события типа Информация");
-			toolTip1.SetToolTip(cbDebug, "Показать/скрыть отладочные события");
-			toolTip1.SetToolTip(cbWarning, "Показать/скрыть предупреждения");
-			toolTip1.SetToolTip(cbError, "Показать/скрыть сообщения об ошибках");
-			toolTip1.SetToolTip(cbFatal, "Показать/скрыть сообщения об обрывах работы");			
-			toolTip1.SetToolTip(btnInspector, "Запустить анализатор отладочной информации");			
+			toolbarToolTip.SetToolTip(cbToLast, "Период обновления списка сообщений = 5 секунд.");
+			toolbarToolTip.SetToolTip(cbInfo, "Показать/скрыть события типа Информация");
+			toolbarToolTip.SetToolTip(cbDebug, "Показать/скрыть отладочные события");
+			toolbarToolTip.SetToolTip(cbWarning, "Показать/скрыть предупреждения");
+			toolbarToolTip.SetToolTip(cbError, "Показать/скрыть сообщения об ошибках");
+			toolbarToolTip.SetToolTip(cbFatal, "Показать/скрыть сообщения об обрывах работы");			
+			toolbarToolTip.SetToolTip(btnInspector, "Запустить анализатор отладочной информации");			
 		}
 
 		protected override void Dispose(bool disposing)
@@ -292,7 +292,7 @@ namespace Cysavan.Net.Diagnostics
 			this.pnlToolbar.Name = "pnlToolbar";
 			this.pnlToolbar.Size = new System.Drawing.Size(455, 27);
 			this.pnlToolbar.TabIndex = 0;
-			this.pnlToolbar.Paint += new System.Windows.Forms.PaintEventHandler(this.panel1_Paint);
+			this.pnlToolbar.Paint += new System.Windows.Forms.PaintEventHandler(this.pnlToolbar_Paint);
 			// 
 			// btnSave
 			// 
@@ -560,7 +560,7 @@ namespace Cysavan.Net.Diagnostics
 			}
 		}
 
-		private void panel1_Paint(object sender, PaintEventArgs e)
+		private void pnlToolbar_Paint(object sender, PaintEventArgs e)
 		{
 		}
 
