@@ -305,12 +305,12 @@ namespace Cysavan.Net.Data
 
 		private void FireFieldChanged(IDataField field)
 		{
-			EventHandler<FieldChangedEventArgs> eventArgs = null;
+			EventHandler<FieldChangedEventArgs> handler = null;
 			lock (this)
-				eventArgs = _internalFieldChanged == null ? null : (EventHandler<FieldChangedEventArgs>)_internalFieldChanged.Clone();
+				handler = _internalFieldChanged == null ? null : (EventHandler<FieldChangedEventArgs>)_internalFieldChanged.Clone();
 
-			if (eventArgs != null)
-				eventArgs(this, new FieldChangedEventArgs(this, field));
+			if (handler != null)
+				handler(this, new FieldChangedEventArgs(this, field));
 		}
 
 		private void OnDataObjectPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -51,11 +51,11 @@ namespace Cysavan.Net.Data
 
 		internal override void FireFieldChanged(IDataField field)
 		{
-			EventHandler<FieldChangedEventArgs> eventArgs = null;
+			EventHandler<FieldChangedEventArgs> handler = null;
 			lock (this)
-				eventArgs = _internalFieldChanged == null ? null : (EventHandler<FieldChangedEventArgs>)_internalFieldChanged.Clone();
-			if (eventArgs != null)
-				eventArgs(this, new FieldChangedEventArgs(this, field));
+				handler = _internalFieldChanged == null ? null : (EventHandler<FieldChangedEventArgs>)_internalFieldChanged.Clone();
+			if (handler != null)
+				handler(this, new FieldChangedEventArgs(this, field));
 		}
 
 		private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
