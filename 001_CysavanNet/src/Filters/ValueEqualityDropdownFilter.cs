@@ -25,24 +25,24 @@ namespace Cysavan.Net.Filters {
                 Header header = column == null ? null : column.Header;
                 Grid grid = header == null ? null : header.Grid;
                 if (grid != null) {
-                    Dictionary<object, object> dico = new Dictionary<object, object>();
+                    Dictionary<object, object> texts = new Dictionary<object, object>();
                     foreach (Row row in grid.Nodes) {
-                        PopulateRecursively(row, dico);
+                        PopulateRecursively(row, texts);
                     }
                     using (ListBox list = new ListBox()) {
-                        string[] values = new string[dico.Keys.Count];
-                        dico.Keys.CopyTo(values, 0);
-                        List<string> list2 = new List<string>(values);
-                        list2.Sort(delegate(string x, string y) {
+                        string[] values = new string[texts.Keys.Count];
+                        texts.Keys.CopyTo(values, 0);
+                        List<string> sortedTexts = new List<string>(values);
+                        sortedTexts.Sort(delegate(string x, string y) {
                             return x.CompareTo(y);
                         });
-                        list.Items.AddRange(list2.ToArray());
+                        list.Items.AddRange(sortedTexts.ToArray());
                         list.Items.Insert(0, BabelEncrypt.DecryptString("", 60730));
                         list.SelectedItem = selectedText;
                         if (list.SelectedItem == null) {
                             list.SelectedIndex = 0;
                         }
-                        list.SelectedIndexChanged += delegate(object e, EventArgs m) {
+                        list.SelectedIndexChanged += delegate(object sender, EventArgs e) {
                             if (list.SelectedIndex >= 0) {
                                 if (list.SelectedIndex > 0) {
                                     selectedText = list.SelectedItem as string;
@@ -69,19 +69,19 @@ namespace Cysavan.Net.Filters {
             }
             return new Filter(column, selectedText);
         }
-        private void PopulateRecursively(Row row, IDictionary<object, object> dico) {
+        private void PopulateRecursively(Row row, IDictionary<object, object> texts) {
             if (row.IsGroup) {
                 foreach (Row child in row.Children) {
-                    PopulateRecursively(child, dico);
+                    PopulateRecursively(child, texts);
                 }
             }
-            else if (dico != null) {
+            else if (texts != null) {
                 Cell cell = row[column.Id];
                 if (cell != null) {
                     string text = cell.Text;
                     text = text == null ? null : text.Trim();
-                    if (!string.IsNullOrEmpty(text) && !dico.ContainsKey(text)) {
-                        dico.Add(text, text);
+                    if (!string.IsNullOrEmpty(text) && !texts.ContainsKey(text)) {
+                        texts.Add(text, text);
                     }
                 }
             }
