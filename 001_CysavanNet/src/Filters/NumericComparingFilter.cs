@@ -338,7 +338,7 @@ namespace Cysavan.Net.Filters
 				{
 					this.owner.text = this.tbValue.Text;
 					this.owner.condition = cond;
-					this.filter = owner.column != null ? (IFilter)new Filter(this.owner.column, cond, value.Value) : null;
+					this.filter = owner.column != null ? new Filter(this.owner.column, cond, value.Value) : null;
 					this.service.CloseDropDown();
 				}
 				else
