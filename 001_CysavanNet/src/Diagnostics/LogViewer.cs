@@ -43,7 +43,7 @@ namespace Cysavan.Net.Diagnostics
 		private List<Row> sortedRows;
 		private CheckBox cbToLast;
 		private Button btnSave;
-        private readonly System.Windows.Forms.ToolTip toolTip1;
+        private readonly System.Windows.Forms.ToolTip toolbarToolTip;
 
 		// Methods
 		public LogViewer()
@@ -59,7 +59,7 @@ namespace Cysavan.Net.Diagnostics
 			this.grid.EditInPlace.Enabled = false;
 			Header header = new Header();
 			header.Add(new Column("date", "date", 70, new ContentAlignment?(ContentAlignment.MiddleCenter)));
-			header.Add(new Column("severity", "S", 0x23, new ContentAlignment?(ContentAlignment.MiddleCenter)));
+			header.Add(new Column("severity", "S", 35, new ContentAlignment?(ContentAlignment.MiddleCenter)));
 			header.Add(new Column("view", string.Empty, 20, new ContentAlignment?(ContentAlignment.MiddleCenter)));
 			header.Add(new Column("message", "message", 600, new ContentAlignment?(ContentAlignment.MiddleLeft)));
 			this.grid.Headers.Add(header);
@@ -72,31 +72,31 @@ namespace Cysavan.Net.Diagnostics
 			grid.PaintHierarchy += new EventHandler<PaintHierarchyEventArgs>(		      
 			        delegate(object sender, PaintHierarchyEventArgs e)
 			        {
-			          bool flag = false;
+			          bool showButton = false;
 			          if ((e.Row != null) && (e.Row.Level == 0))
 			          {
 			            if ((e.Row != null) && (this.inspectingStyle == Diagnostics.InspectingStyle.Hierarchical))
 			            {
-			              LogMessage dataObject = e.Row.DataObject as LogMessage;
-			              if ((dataObject != null) && (dataObject.DataObject != null))
+			              LogMessage message = e.Row.DataObject as LogMessage;
+			              if ((message != null) && (message.DataObject != null))
 			              {
-			                flag = true;
+			                showButton = true;
 			              }
 			            }
 			          }
 			          else if (e.Row != null)
 			          {
-			            InspectedObject obj2 = (e.Row != null) ? (e.Row.DataAccessor as InspectedObject) : null;
-			            if ((obj2 != null) && obj2.CanNavigate)
+			            InspectedObject inspected = (e.Row != null) ? (e.Row.DataAccessor as InspectedObject) : null;
+			            if ((inspected != null) && inspected.CanNavigate)
 			            {
-			              flag = true;
+			              showButton = true;
 			            }
 			            else
 			            {
-			              flag = (e.Row != null) ? (e.Row.DataObject is InspectedCollection) : false;
+			              showButton = (e.Row != null) ? (e.Row.DataObject is InspectedCollection) : false;
 			            }
 			          }
-			          if (flag)
+			          if (showButton)
 			          {
 			            e.Parts |= PaintPart.ExpansionButton;
 			          }
@@ -111,8 +111,7 @@ namespace Cysavan.Net.Diagnostics
 		   				{
 					          if (((e.Cell != null) && (e.Cell.Row != null)) && ((e.Cell.Column != null) && (e.Cell.Column.Id == "view")))
 					          {
-					            object obj2 = e.Cell.Value;
-					            if (obj2 != null)
+					            if (e.Cell.Value != null)
 					            {
 					              Rectangle visibleBounds = e.Cell.VisibleBounds;
 					              if ((visibleBounds.Height > 0) && (visibleBounds.Width > 0))
@@ -130,7 +129,7 @@ namespace Cysavan.Net.Diagnostics
 		   grid.CellClicked += new EventHandler<GridCellEventArgs>(				
 					   delegate(object sender, GridCellEventArgs e)
 					   {
-					          if ((((e.Cell != null) && (e.Cell.Row != null)) && ((e.Cell.Column != null) && (e.Cell.Column.Id == "view"))) && (((object)e.Cell.Value) != null))
+					          if ((((e.Cell != null) && (e.Cell.Row != null)) && ((e.Cell.Column != null) && (e.Cell.Column.Id == "view"))) && (e.Cell.Value != null))
 					          {
 					            InspectorForm form = new InspectorForm();
 					            form.Inspect(e.Cell.Value);
@@ -232,18 +231,18 @@ namespace Cysavan.Net.Diagnostics
 			this.tooltip.Popup += new EventHandler<Cysavan.Net.Ui.ToolTip.TooltipPopupEventArgs>(this.OnTooltipPopup);
 			this.InspectingStyle = InspectingStyle.Hierarchical;
 			this.DisplayInspector = false;
-			toolTip1 = new System.Windows.Forms.ToolTip(this.components);
-			toolTip1.IsBalloon = true;
-            toolTip1.AutoPopDelay = 10000;
-			toolTip1.SetToolTip(btnSave, "Сохранить все отфильтрованные данные в файл");
+			toolbarToolTip = new System.Windows.Forms.ToolTip(this.components);
+			toolbarToolTip.IsBalloon = true;
+            toolbarToolTip.AutoPopDelay = 10000;
+			toolbarToolTip.SetToolTip(btnSave, "Сохранить все отфильтрованные данные в файл");
 			
-			toolTip1.SetToolTip(cbToLast, "Период обновления списка сообщений = 5 секунд.");
-			toolTip1.SetToolTip(cbInfo, "Показать/скрыть события типа Информация");
-			toolTip1.SetToolTip(cbDebug, "Показать/скрыть отладочные события");
-			toolTip1.SetToolTip(cbWarning, "Показать/скрыть предупреждения");
-			toolTip1.SetToolTip(cbError, "Показать/скрыть сообщения об ошибках");
-			toolTip1.SetToolTip(cbFatal, "Показать/скрыть сообщения об обрывах работы");			
-			toolTip1.SetToolTip(btnInspector, "Запустить анализатор отладочной информации");			
+			toolbarToolTip.SetToolTip(cbToLast, "Период обновления списка сообщений = 5 секунд.");
+			toolbarToolTip.SetToolTip(cbInfo, "Показать/скрыть события типа Информация");
+			toolbarToolTip.SetToolTip(cbDebug, "Показать/скрыть отладочные события");
+			toolbarToolTip.SetToolTip(cbWarning, "Показать/скрыть предупреждения");
+			toolbarToolTip.SetToolTip(cbError, "Показать/скрыть сообщения об ошибках");
+			toolbarToolTip.SetToolTip(cbFatal, "Показать/скрыть сообщения об обрывах работы");			
+			toolbarToolTip.SetToolTip(btnInspector, "Запустить анализатор отладочной информации");			
 		}
 
 		protected override void Dispose(bool disposing)
@@ -293,7 +292,7 @@ namespace Cysavan.Net.Diagnostics
 			this.pnlToolbar.Name = "pnlToolbar";
 			this.pnlToolbar.Size = new System.Drawing.Size(455, 27);
 			this.pnlToolbar.TabIndex = 0;
-			this.pnlToolbar.Paint += new System.Windows.Forms.PaintEventHandler(this.panel1_Paint);
+			this.pnlToolbar.Paint += new System.Windows.Forms.PaintEventHandler(this.pnlToolbar_Paint);
 			// 
 			// btnSave
 			// 
@@ -439,8 +438,7 @@ namespace Cysavan.Net.Diagnostics
 					{
 						foreach (IDataField field in accessor)
 						{
-							InspectedObject obj2 = new InspectedObject(field, null, null, null);
-							e.Row.Add(obj2);
+							e.Row.Add(new InspectedObject(field, null, null, null));
 						}
 					}
 				}
@@ -470,8 +468,7 @@ namespace Cysavan.Net.Diagnostics
 					{
 						foreach (IDataField field in navigableAccessor)
 						{
-							InspectedObject obj2 = new InspectedObject(field, null, null, null);
-							e.Row.Add(obj2);
+							e.Row.Add(new InspectedObject(field, null, null, null));
 						}
 					}
 				}
@@ -485,8 +482,7 @@ namespace Cysavan.Net.Diagnostics
 						{
 							foreach (IDataField field in collection.Accessor)
 							{
-								InspectedObject obj2 = new InspectedObject(field, null, null, null);
-								e.Row.Add(obj2);
+								e.Row.Add(new InspectedObject(field, null, null, null));
 							}
 						}
 					}
@@ -529,12 +525,12 @@ namespace Cysavan.Net.Diagnostics
 					this.sortedRows.Add(item);
 					if (this.sortedRows.Count > this.maxRowCount)
 					{
-						long num = this.sortedRows.Count - this.maxRowCount;
-						for (int i = 0; i < num; i++)
+						long excess = this.sortedRows.Count - this.maxRowCount;
+						for (int i = 0; i < excess; i++)
 						{
 							this.sortedRows[i].Remove();
 						}
-						this.sortedRows.RemoveRange(0, (int)num);
+						this.sortedRows.RemoveRange(0, (int)excess);
 					}
 				}
 				if (this.cbToLast.Checked)
@@ -564,7 +560,7 @@ namespace Cysavan.Net.Diagnostics
 			}
 		}
 
-		private void panel1_Paint(object sender, PaintEventArgs e)
+		private void pnlToolbar_Paint(object sender, PaintEventArgs e)
 		{
 		}
 
@@ -584,49 +580,49 @@ namespace Cysavan.Net.Diagnostics
 
 		private bool OnFilterRow(Row row)
 		{
-			bool flag = false;
+			bool hidden = false;
 			if (row.Level == 0)
 			{
 				switch ((Severity)row["severity"].Value)
 				{
 					case Diagnostics.Severity.Debug:
-						flag = !this.cbDebug.Checked;
+						hidden = !this.cbDebug.Checked;
 						break;
 	
 					case Diagnostics.Severity.Info:
-						flag = !this.cbInfo.Checked;
+						hidden = !this.cbInfo.Checked;
 						break;
 	
 					case Diagnostics.Severity.Warning:
-						flag = !this.cbWarning.Checked;
+						hidden = !this.cbWarning.Checked;
 						break;
 	
 					case Diagnostics.Severity.Error:
-						flag = !this.cbError.Checked;
+						hidden = !this.cbError.Checked;
 						break;
 	
 					case Diagnostics.Severity.Fatal:
-						flag = !this.cbFatal.Checked;
+						hidden = !this.cbFatal.Checked;
 						break;
 				}
-				if (!flag && (string.IsNullOrEmpty(this.tbFilter.Text) == false))
+				if (!hidden && (string.IsNullOrEmpty(this.tbFilter.Text) == false))
 				{
 					try
 					{
-						string str = (string)row["message"].Value;
-						flag = !Regex.IsMatch(str, @"^" + this.filterPattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+						string message = (string)row["message"].Value;
+						hidden = !Regex.IsMatch(message, @"^" + this.filterPattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
 					}
 					catch
 					{
-						flag = false;
+						hidden = false;
 					}
 				}
 			}
 			else
 			{
-				flag = this.inspectingStyle != InspectingStyle.Hierarchical;
+				hidden = this.inspectingStyle != InspectingStyle.Hierarchical;
 			}
-			return flag;
+			return hidden;
 		}
 
 		private void BuildSortedRows()
@@ -640,18 +636,18 @@ namespace Cysavan.Net.Diagnostics
 				}
 				this.sortedRows.Sort(delegate(Row x, Row y)
 				{
-					int num;
-					LogMessage dataObject = x.DataObject as LogMessage;
-					LogMessage message2 = y.DataObject as LogMessage;
-					if ((dataObject != null) && (message2 != null))
+					int order;
+					LogMessage xMessage = x.DataObject as LogMessage;
+					LogMessage yMessage = y.DataObject as LogMessage;
+					if ((xMessage != null) && (yMessage != null))
 					{
-						num = (dataObject.DateTime == message2.DateTime) ? 0 : ((dataObject.DateTime < message2.DateTime) ? -1 : 1);
+						order = (xMessage.DateTime == yMessage.DateTime) ? 0 : ((xMessage.DateTime < yMessage.DateTime) ? -1 : 1);
 					}
 					else
 					{
-						num = 0;
+						order = 0;
 					}
-					return num;
+					return order;
 				});
 			}
 		}
@@ -664,9 +660,9 @@ namespace Cysavan.Net.Diagnostics
 			header.Add(new Column("value", "value", 150, ContentAlignment.MiddleCenter));
 			header.Add(new Column("type", "type", 150, ContentAlignment.MiddleCenter));
 			header["name"].SortDirection = SortDirection.Ascending;
-			header["name"].Appearance.CellTextAlignment = new ContentAlignment?(ContentAlignment.MiddleLeft);
-			header["value"].Appearance.CellTextAlignment = new ContentAlignment?(ContentAlignment.MiddleLeft);
-			header["type"].Appearance.CellTextAlignment = new ContentAlignment?(ContentAlignment.MiddleLeft);
+			header["name"].Appearance.CellTextAlignment = ContentAlignment.MiddleLeft;
+			header["value"].Appearance.CellTextAlignment = ContentAlignment.MiddleLeft;
+			header["type"].Appearance.CellTextAlignment = ContentAlignment.MiddleLeft;
 			header["value"].Sortable = false;
 			header["value"].Editable = true;
 			header.Appearance.EvenRows = new Cysavan.Net.Ui.Appearance(Color.Black, Color.AliceBlue, true, Color.FromArgb(0xd6, 0xea, 0xfe), GradientDirection.Horizontal);
@@ -777,14 +773,14 @@ namespace Cysavan.Net.Diagnostics
 						this.BuildSortedRows();
 						if ((this.maxRowCount > 0L) && (this.maxRowCount < this.sortedRows.Count))
 						{
-							long num = this.sortedRows.Count - ((long)value);
-							if (num > 0L)
+							long excess = this.sortedRows.Count - value;
+							if (excess > 0L)
 							{
-								for (int i = 0; i < num; i++)
+								for (int i = 0; i < excess; i++)
 								{
 									this.sortedRows[i].Remove();
 								}
-								this.sortedRows.RemoveRange(0, (int)num);
+								this.sortedRows.RemoveRange(0, (int)excess);
 							}
 						}
 					}
