@@ -90,7 +90,7 @@ namespace Cysavan.Net.Ui
 
                                                 if (rw > grid.ClientRectangle.Width)
                                                 {
-                                                    _resizingColumnInitialWidth -= 5;
+                                                    _resizingColumnInitialWidth -= resizeStep;
                                                     _resizingColumnInitialWidth = Math.Max(Preferences.Grid.ColumnMinimalWidth,
                                                                                            _resizingColumnInitialWidth);
                                                     ResizeColumn();
