@@ -796,7 +796,7 @@ namespace Cysavan.Net.Ui
 				#endregion Construction
 
 				#region Properties
-				public int EditedFilds
+				public int EditedFields
 				{
 					get { return _editedFields; }
 					set { _editedFields = value; }

@@ -143,7 +143,7 @@ namespace Cysavan.Net.Ui
                 return allowedEffect;
             }
 
-            public void UpdateDropPositionIndicatior(Point pt, DragDropEffects effect, HitTestInfo hitInfo, Row targetRow, DropRowPosition position)
+            public void UpdateDropPositionIndicator(Point pt, DragDropEffects effect, HitTestInfo hitInfo, Row targetRow, DropRowPosition position)
             {
                 if (this.CanPreDrop(hitInfo) && effect != DragDropEffects.None)
                 {
@@ -292,20 +292,20 @@ namespace Cysavan.Net.Ui
                         TimeSpan elapsed = DateTime.UtcNow - this._lastExpandAndScrollTime.Value;
                         Int32 elapsedMs = (Int32)elapsed.TotalMilliseconds;
 
-                        if (Impl.LastTargedGrid != null && !Impl.LastTargedGrid.IsDisposed)
+                        if (Impl.LastTargetGrid != null && !Impl.LastTargetGrid.IsDisposed)
                         {
-                            System.Drawing.Point gridPoint = Impl.LastTargedGrid.PointToClient(cursorPosition);
-                            if (Impl.LastTargedGrid.ClientRectangle.Contains(gridPoint))
+                            System.Drawing.Point gridPoint = Impl.LastTargetGrid.PointToClient(cursorPosition);
+                            if (Impl.LastTargetGrid.ClientRectangle.Contains(gridPoint))
                             {
                                 if (elapsedMs > Impl.ExpandMinInterval)
                                 {
-                                    HitTestInfo hti = Impl.LastTargedGrid.HitTest(gridPoint);
+                                    HitTestInfo hti = Impl.LastTargetGrid.HitTest(gridPoint);
                                     switch (hti)
                                     {
                                     case HitTestInfo.Cell:
                                     case HitTestInfo.RowEmptyRight:
                                     case HitTestInfo.ExpansionButton:
-                                        Row dropRow = Impl.LastTargedGrid.HitTests.RowTest(gridPoint);
+                                        Row dropRow = Impl.LastTargetGrid.HitTests.RowTest(gridPoint);
                                         if (dropRow != null)
                                         {
                                             dropRow.Expanded = true;
@@ -318,30 +318,30 @@ namespace Cysavan.Net.Ui
                             else
                             {
 
-                                if (gridPoint.X >= Impl.LastTargedGrid.ClientRectangle.Left && gridPoint.X <= Impl.LastTargedGrid.ClientRectangle.Right)
+                                if (gridPoint.X >= Impl.LastTargetGrid.ClientRectangle.Left && gridPoint.X <= Impl.LastTargetGrid.ClientRectangle.Right)
                                 {
                                     if (elapsedMs > Impl.ScrollMinInterval)
                                     {
 
-                                        if (gridPoint.Y < Impl.LastTargedGrid.ClientRectangle.Top && gridPoint.Y > (Impl.LastTargedGrid.ClientRectangle.Top - Impl.ScrollDistance))
+                                        if (gridPoint.Y < Impl.LastTargetGrid.ClientRectangle.Top && gridPoint.Y > (Impl.LastTargetGrid.ClientRectangle.Top - Impl.ScrollDistance))
                                         {
-                                            Int32 scrollValue = Impl.LastTargedGrid.ScrollManager.VerticalPosition;
+                                            Int32 scrollValue = Impl.LastTargetGrid.ScrollManager.VerticalPosition;
                                             scrollValue -= _scrollCoefficient;
                                             scrollValue = Math.Max(0, scrollValue);
-                                            Impl.LastTargedGrid.ScrollManager.VerticalPosition = scrollValue;
+                                            Impl.LastTargetGrid.ScrollManager.VerticalPosition = scrollValue;
                                             this._scrollCoefficient = Math.Min(40, this._scrollCoefficient + 1);
                                         }
-                                        else if (gridPoint.Y > Impl.LastTargedGrid.ClientRectangle.Bottom && gridPoint.Y < (Impl.LastTargedGrid.ClientRectangle.Bottom + Impl.ScrollDistance))
+                                        else if (gridPoint.Y > Impl.LastTargetGrid.ClientRectangle.Bottom && gridPoint.Y < (Impl.LastTargetGrid.ClientRectangle.Bottom + Impl.ScrollDistance))
                                         {
-                                            Int32 scrollValue = Impl.LastTargedGrid.ScrollManager.VerticalPosition;
+                                            Int32 scrollValue = Impl.LastTargetGrid.ScrollManager.VerticalPosition;
                                             scrollValue += _scrollCoefficient;
-                                            scrollValue = Math.Min(Impl.LastTargedGrid.ScrollManager.VerticalMaxRange, scrollValue);
-                                            Impl.LastTargedGrid.ScrollManager.VerticalPosition = scrollValue;
+                                            scrollValue = Math.Min(Impl.LastTargetGrid.ScrollManager.VerticalMaxRange, scrollValue);
+                                            Impl.LastTargetGrid.ScrollManager.VerticalPosition = scrollValue;
                                             this._scrollCoefficient = Math.Min(40, this._scrollCoefficient + 1);
                                         }
-                                        else if (gridPoint.Y <= (Impl.LastTargedGrid.ClientRectangle.Top - Impl.ScrollDistance) || gridPoint.Y >= (Impl.LastTargedGrid.ClientRectangle.Bottom + Impl.ScrollDistance))
+                                        else if (gridPoint.Y <= (Impl.LastTargetGrid.ClientRectangle.Top - Impl.ScrollDistance) || gridPoint.Y >= (Impl.LastTargetGrid.ClientRectangle.Bottom + Impl.ScrollDistance))
                                         {
-                                            LastTargedGrid = null;
+                                            LastTargetGrid = null;
                                         }
 
                                         this._lastExpandAndScrollTime = null;

@@ -56,7 +56,7 @@ namespace Cysavan.Net.Ui
 
             #region navigator
 
-            internal GridNavigarion gridNavigarion;
+            internal GridNavigarion gridNavigation;
 
             #endregion
 
@@ -98,7 +98,7 @@ namespace Cysavan.Net.Ui
             internal Timer ExpandAndScrollTimer;
             private DateTime? _lastExpandAndScrollTime;
 
-            internal static Grid LastTargedGrid;
+            internal static Grid LastTargetGrid;
 
             #endregion
 

@@ -507,7 +507,7 @@ namespace Cysavan.Net.Ui
 					impl.ExpandAndScrollTimer.Dispose();
 					impl.ExpandAndScrollTimer = null;
 
-					Grid.Impl.LastTargedGrid = null;
+					Grid.Impl.LastTargetGrid = null;
 					OnDragEnd(new DragContentEndEventArgs(this, res));
 					impl.DisposePositionIndicator();
 				}
@@ -598,9 +598,9 @@ namespace Cysavan.Net.Ui
 			}
 			else
 				drgevent.Effect = DragDropEffects.None;
-			impl.UpdateDropPositionIndicatior(client, drgevent.Effect, info, row, position);
+			impl.UpdateDropPositionIndicator(client, drgevent.Effect, info, row, position);
 
-			Grid.Impl.LastTargedGrid = this;
+			Grid.Impl.LastTargetGrid = this;
 		}
 
 		/// <summary>
@@ -628,7 +628,7 @@ namespace Cysavan.Net.Ui
 			}
 			else
 				drgevent.Effect = DragDropEffects.None;
-			Grid.Impl.LastTargedGrid = this;
+			Grid.Impl.LastTargetGrid = this;
 		}
 
 
@@ -643,7 +643,7 @@ namespace Cysavan.Net.Ui
 			if (HitTestInfo.Nowhere == info)
 			{
 				impl.DisposePositionIndicator();
-				Grid.Impl.LastTargedGrid = this;
+				Grid.Impl.LastTargetGrid = this;
 			}
 
 		}

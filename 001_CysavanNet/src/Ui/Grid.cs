@@ -846,12 +846,12 @@ namespace Cysavan.Net.Ui
         {
             get
             {
-                if (impl.gridNavigarion == null)
+                if (impl.gridNavigation == null)
                 {
-                    impl.gridNavigarion = new GridNavigarion(this);
+                    impl.gridNavigation = new GridNavigarion(this);
                 }
 
-                return impl.gridNavigarion;
+                return impl.gridNavigation;
             }
         }
     }

@@ -154,7 +154,7 @@ namespace Cysavan.Net.Ui
                 {
                     if ( additionHandler != null )
                     {
-                        additionHandler.EditedFilds++;
+                        additionHandler.EditedFields++;
                     }
                     nextCell.EnsureVisible( );
                     var pos = _grid.PointToClient( System.Windows.Forms.Cursor.Position );
@@ -173,7 +173,7 @@ namespace Cysavan.Net.Ui
                             break;
                         case StopEditReason.LButtonOutsideClick:
                             var pos = _grid.PointToClient( System.Windows.Forms.Cursor.Position );
-                            shouldCancel = additionHandler.EditedFilds == 0 &&
+                            shouldCancel = additionHandler.EditedFields == 0 &&
                                            _grid.HitTests.CellTest( pos ) == null;
                             break;
                     }
